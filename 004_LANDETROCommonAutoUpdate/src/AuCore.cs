@@ -616,7 +616,7 @@ namespace LANDETRO.Common.AutoUpdate
 	} // class AuCore
 
 
-	internal struct PLUGINS
+	public partial struct PLUGINS
 	{
 		public string licassembly;
 		public string licobjectclass;

@@ -142,7 +142,7 @@ namespace LANDETRO.Common.AutoUpdate {
     }
     
     [System.Serializable()]
-    public struct PLUGINS {
+    public partial struct PLUGINS {
         
         public string diffassembly;
         
