@@ -1,0 +1,24 @@
+// Stand-in for the product's back-end Windows services (Backend, Attendant, AV updater and the others).
+// One host program: each service runs a copy of it named after the service's executable, so that the
+// copy's own .config (listed in RemotingPorts.xml's ConfigFileList) configures .NET Remoting and the
+// port the service listens on; the objects it serves are the wellknown entries of that file.
+using System;
+using System.Diagnostics;
+using System.Runtime.Remoting;
+using System.Threading;
+
+namespace MEC.ServiceHost
+{
+    internal static class Program
+    {
+        private const string CATEGORY = "ServiceHost";
+
+        private static void Main()
+        {
+            string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            RemotingConfiguration.Configure(config, false);
+            Trace.WriteLine(string.Format("Service host listening as configured in {0}", config), CATEGORY);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
