@@ -1462,7 +1462,7 @@ namespace MECSwitchBoard
                 //used to determine if the configuration was successfull
                 bool confStatus = false;
                 this.OpProgress();
-                if ( opt.UIMode == MECuiModes.IISMode )
+                if ( opt.UIMode == MECuiModes.IISMODE )
                 {
                     this.OpMessage(MECSwitchBoard.Properties.Resources.RES_EnableUiModeIIS);
                     Trace.WriteLine("*** OPERATION: Enabling IIS UI mode ***", CATEGORY);
@@ -1858,7 +1858,7 @@ namespace MECSwitchBoard
                     File.Move(Path.Combine(path, @"WwwConf\web.config.cassini"),
                        Path.Combine(path, @"WwwConf\web.config"));
                 }
-                else if (convertToUiMode == MECuiModes.IISMode)
+                else if (convertToUiMode == MECuiModes.IISMODE)
                 {
                     //First, check if iis source and delete
                     if (File.Exists(Path.Combine(path, @"WwwConf\web.config.cassini")))
