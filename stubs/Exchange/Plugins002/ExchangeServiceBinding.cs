@@ -19,14 +19,12 @@ namespace SelraNix.ML.QAS.Plugins.webref
         public ExchangeImpersonationType ExchangeImpersonation;
 
         private MailboxStore m_store;
-        private string m_mailbox;
 
         public FindFolderResponseType FindFolder(FindFolderType request)
         {
             FindFolderResponseType response = new FindFolderResponseType();
-            response.ResponseMessages = Answer(request.ParentFolderIds, delegate(string id)
+            response.ResponseMessages = Answer(request.ParentFolderIds, delegate(string id, FindFolderResponseMessageType rm)
             {
-                FindFolderResponseMessageType rm = new FindFolderResponseMessageType();
                 List<BaseFolderType> found = new List<BaseFolderType>();
                 foreach (string child in m_store.ListChildFolders(id))
                 {
@@ -44,9 +42,8 @@ namespace SelraNix.ML.QAS.Plugins.webref
         public GetFolderResponseType GetFolder(GetFolderType request)
         {
             GetFolderResponseType response = new GetFolderResponseType();
-            response.ResponseMessages = Answer(request.FolderIds, delegate(string id)
+            response.ResponseMessages = Answer(request.FolderIds, delegate(string id, FolderInfoResponseMessageType rm)
             {
-                FolderInfoResponseMessageType rm = new FolderInfoResponseMessageType();
                 rm.Folders = new BaseFolderType[] { Folder(id) };
                 return rm;
             });
@@ -59,12 +56,11 @@ namespace SelraNix.ML.QAS.Plugins.webref
             List<ResponseMessageType> messages = new List<ResponseMessageType>();
             foreach (BaseFolderType folder in request.Folders)
             {
-                messages.AddRange(Answer(new BaseFolderIdType[] { request.ParentFolderId.Item }, delegate(string id)
+                messages.AddRange(Answer(new BaseFolderIdType[] { request.ParentFolderId.Item }, delegate(string id, FolderInfoResponseMessageType rm)
                 {
                     string created = m_store.CreateFolder(id, folder.DisplayName);
                     if (created == null)
-                        return Error(new FolderInfoResponseMessageType(), ResponseCodeType.ErrorFolderExists, "Folder '" + folder.DisplayName + "' exists or cannot be made.");
-                    FolderInfoResponseMessageType rm = new FolderInfoResponseMessageType();
+                        return Error(rm, ResponseCodeType.ErrorFolderExists, "Folder '" + folder.DisplayName + "' exists or cannot be made.");
                     rm.Folders = new BaseFolderType[] { Folder(created) };
                     return rm;
                 }).Items);
@@ -80,15 +76,15 @@ namespace SelraNix.ML.QAS.Plugins.webref
             List<ResponseMessageType> messages = new List<ResponseMessageType>();
             foreach (ItemType item in request.Items.Items)
             {
-                messages.AddRange(Answer(new BaseFolderIdType[] { request.SavedItemFolderId.Item }, delegate(string id)
+                messages.AddRange(Answer(new BaseFolderIdType[] { request.SavedItemFolderId.Item }, delegate(string id, ResponseMessageType rm)
                 {
                     if (!request.MessageDispositionSpecified || request.MessageDisposition != MessageDispositionType.SaveOnly)
-                        return Error(new ResponseMessageType(), ResponseCodeType.ErrorInvalidOperation, "Only SaveOnly is supported: the stand-in does not send mail.");
+                        return Error(rm, ResponseCodeType.ErrorInvalidOperation, "Only SaveOnly is supported: the stand-in does not send mail.");
                     if (item.MimeContent == null)
-                        return Error(new ResponseMessageType(), ResponseCodeType.ErrorInvalidOperation, "No MimeContent.");
+                        return Error(rm, ResponseCodeType.ErrorInvalidOperation, "No MimeContent.");
                     string itemId = m_store.CreateItem(id, Convert.FromBase64String(item.MimeContent.Value));
                     Trace.WriteLine("Item " + itemId + " created.", CATEGORY);
-                    return new ResponseMessageType();
+                    return rm;
                 }).Items);
             }
             response.ResponseMessages = new ArrayOfResponseMessagesType();
@@ -97,31 +93,32 @@ namespace SelraNix.ML.QAS.Plugins.webref
         }
 
         // Answers one response message per folder id: the impersonated mailbox must exist and own the folder.
-        private ArrayOfResponseMessagesType Answer(BaseFolderIdType[] folderIds, Func<string, ResponseMessageType> onFolder)
+        private ArrayOfResponseMessagesType Answer<T>(BaseFolderIdType[] folderIds, Func<string, T, ResponseMessageType> onFolder)
+            where T : ResponseMessageType, new()
         {
             if (string.IsNullOrEmpty(Url))
                 throw new WebException("The request failed: no URL is set.");
             if (m_store == null)
                 m_store = new MailboxStore();
-            m_mailbox = null;
+            string mailbox = null;
             if (ExchangeImpersonation != null && ExchangeImpersonation.ConnectingSID != null)
-                m_mailbox = m_store.FindMailbox(Convert.ToString(ExchangeImpersonation.ConnectingSID.Item));
+                mailbox = m_store.FindMailbox(Convert.ToString(ExchangeImpersonation.ConnectingSID.Item));
 
             List<ResponseMessageType> messages = new List<ResponseMessageType>();
             foreach (BaseFolderIdType folderId in folderIds)
             {
                 string id = null;
-                if (m_mailbox == null)
+                if (mailbox == null)
                 {
-                    messages.Add(Error(new ResponseMessageType(), ResponseCodeType.ErrorNonExistentMailbox, "No mailbox for the impersonated account."));
+                    messages.Add(Error(new T(), ResponseCodeType.ErrorNonExistentMailbox, "No mailbox for the impersonated account."));
                     continue;
                 }
                 if (folderId is DistinguishedFolderIdType)
-                    id = m_store.GetDistinguishedFolderId(m_mailbox, ((DistinguishedFolderIdType)folderId).Id.ToString());
+                    id = m_store.GetDistinguishedFolderId(mailbox, ((DistinguishedFolderIdType)folderId).Id.ToString());
                 else if (folderId is FolderIdType && m_store.GetDisplayName(((FolderIdType)folderId).Id) != null
-                    && string.Equals(m_store.GetMailboxOfFolder(((FolderIdType)folderId).Id), m_mailbox, StringComparison.OrdinalIgnoreCase))
+                    && string.Equals(m_store.GetMailboxOfFolder(((FolderIdType)folderId).Id), mailbox, StringComparison.OrdinalIgnoreCase))
                     id = ((FolderIdType)folderId).Id;
-                messages.Add(id == null ? Error(new ResponseMessageType(), ResponseCodeType.ErrorFolderNotFound, "Folder not found in " + m_mailbox + ".") : onFolder(id));
+                messages.Add(id == null ? Error(new T(), ResponseCodeType.ErrorFolderNotFound, "Folder not found in " + mailbox + ".") : onFolder(id, new T()));
             }
             ArrayOfResponseMessagesType result = new ArrayOfResponseMessagesType();
             result.Items = messages.ToArray();
