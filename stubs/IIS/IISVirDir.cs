@@ -1,5 +1,5 @@
 // Stand-in for IIS (sites and virtual directories of the web server, reached through ADSI/metabase on
-// Windows). The configuration is the XML file named by the environment variable MEC_IIS_CONFIG:
+// Windows). The configuration is iis.xml in the stand-ins' folder named by the environment variable MEC_STANDINS:
 // <Sites><Site Id="1" Name="Default Web Site" Url="http://host:80/"><VirtualDirectory Name="x" Path="/dir"/></Site></Sites>
 using System;
 using System.Collections;
@@ -103,12 +103,12 @@ namespace IISVirtualDirectory
         {
             get
             {
-                string file = Environment.GetEnvironmentVariable("MEC_IIS_CONFIG");
-                if (string.IsNullOrEmpty(file))
+                string folder = Environment.GetEnvironmentVariable("MEC_STANDINS");
+                if (string.IsNullOrEmpty(folder))
                 {
-                    throw new InvalidOperationException("MEC_IIS_CONFIG is not set");
+                    throw new InvalidOperationException("MEC_STANDINS is not set");
                 }
-                return file;
+                return System.IO.Path.Combine(folder, "iis.xml");
             }
         }
 

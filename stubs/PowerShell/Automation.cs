@@ -1,6 +1,6 @@
 // Stand-in for Windows PowerShell with the Exchange management snap-ins (System.Management.Automation).
-// The snap-ins known are listed, one a line, in the file named by the environment variable
-// MEC_PS_SNAPINS; the transport agents live in the Exchange stand-in's file named by MEC_TRANSPORT_AGENTS:
+// The snap-ins known are listed, one a line, in snapins.txt and the transport agents in transport-agents.xml,
+// both in the stand-ins' folder named by the environment variable MEC_STANDINS:
 // <TransportAgents><TransportAgent Identity="..." Enabled="true"/></TransportAgents>
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

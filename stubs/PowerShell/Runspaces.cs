@@ -1,6 +1,6 @@
 // Stand-in for Windows PowerShell runspaces (System.Management.Automation.Runspaces) running the
-// Exchange transport agent cmdlets against the Exchange stand-in's transport agent file
-// (environment variable MEC_TRANSPORT_AGENTS); snap-ins from the file named by MEC_PS_SNAPINS.
+// Exchange transport agent cmdlets against transport-agents.xml; the snap-ins are those listed in
+// snapins.txt; both files are in the stand-ins' folder named by the environment variable MEC_STANDINS.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -25,10 +25,10 @@ namespace System.Management.Automation.Runspaces
         public PSSnapInInfo AddPSSnapIn(string name, out PSSnapInException warning)
         {
             warning = null;
-            string file = Environment.GetEnvironmentVariable("MEC_PS_SNAPINS");
-            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+            string file = Path.Combine(Environment.GetEnvironmentVariable("MEC_STANDINS") ?? string.Empty, "snapins.txt");
+            if (!File.Exists(file))
             {
-                warning = new PSSnapInException(string.Format("No snap-ins are registered (MEC_PS_SNAPINS)"));
+                warning = new PSSnapInException(string.Format("No snap-ins are registered ({0})", file));
                 return null;
             }
             foreach (string line in File.ReadAllLines(file))
@@ -176,7 +176,7 @@ namespace System.Management.Automation.Runspaces
 
         private static string AgentsFile
         {
-            get { return Environment.GetEnvironmentVariable("MEC_TRANSPORT_AGENTS"); }
+            get { return Path.Combine(Environment.GetEnvironmentVariable("MEC_STANDINS"), "transport-agents.xml"); }
         }
 
         private static XmlDocument LoadAgents()

@@ -1,8 +1,8 @@
 // Stand-in for the Windows service control manager (System.ServiceProcess.ServiceController), which
-// Mono does not implement. The services are listed in the XML table named by the environment variable
-// MEC_SERVICES_TABLE:
+// Mono does not implement. The services are listed in services.xml in the stand-ins' folder named by the
+// environment variable MEC_STANDINS:
 // <Services><Service Name="" DisplayName="" Command="" Arguments="" CanStop="true"><DependentService>name</DependentService></Service></Services>
-// Start runs Command with Arguments and records the process id in <table folder>/run/<Name>.pid;
+// Start runs Command with Arguments and records the process id in <MEC_STANDINS>/run/<Name>.pid;
 // the service is Running while that process lives; Stop ends it.
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -71,7 +71,11 @@ namespace System.ServiceProcess
 
         public ServiceControllerStatus Status
         {
-            get { return RunningProcess() != null ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
+            get
+            {
+                Entry(m_serviceName);
+                return RunningProcess() != null ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+            }
         }
 
         public void Start()
@@ -131,18 +135,18 @@ namespace System.ServiceProcess
         {
             get
             {
-                string table = Environment.GetEnvironmentVariable("MEC_SERVICES_TABLE");
-                if (string.IsNullOrEmpty(table))
+                string folder = Environment.GetEnvironmentVariable("MEC_STANDINS");
+                if (string.IsNullOrEmpty(folder))
                 {
-                    throw new InvalidOperationException("MEC_SERVICES_TABLE is not set");
+                    throw new InvalidOperationException("MEC_STANDINS is not set");
                 }
-                return table;
+                return Path.Combine(folder, "services.xml");
             }
         }
 
         private static string RunFolder
         {
-            get { return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(Table)), "run"); }
+            get { return Path.Combine(Path.GetDirectoryName(Table), "run"); }
         }
 
         private string PidFile
@@ -166,7 +170,6 @@ namespace System.ServiceProcess
 
         private Process RunningProcess()
         {
-            Entry(m_serviceName);
             if (!File.Exists(PidFile))
             {
                 return null;
@@ -174,7 +177,7 @@ namespace System.ServiceProcess
             try
             {
                 Process p = Process.GetProcessById(int.Parse(File.ReadAllText(PidFile).Trim()));
-                if (!p.HasExited)
+                if (!p.HasExited && p.ProcessName == Path.GetFileName(Entry(m_serviceName).GetAttribute("Command")))
                 {
                     return p;
                 }

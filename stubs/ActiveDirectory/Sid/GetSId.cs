@@ -1,5 +1,5 @@
 // Stand-in for the directory bind tests (LDAP binds against Active Directory or a LANDETRO Directory).
-// The directory servers are listed in the XML file named by the environment variable MEC_DIRECTORY_FILE:
+// The directory servers are listed in directory.xml in the stand-ins' folder named by the environment variable MEC_STANDINS:
 // <Directory><Server Host="" Port="389" SSL="false" LandetroDirectory="false"><Account User="" Domain="" Password=""/></Server></Directory>
 using System;
 using System.Diagnostics;
@@ -51,7 +51,7 @@ namespace MEC.Sid
                 string name, domain;
                 ParseUsernameDomain(user, out name, out domain);
                 XmlDocument doc = new XmlDocument();
-                doc.Load(Environment.GetEnvironmentVariable("MEC_DIRECTORY_FILE"));
+                doc.Load(System.IO.Path.Combine(Environment.GetEnvironmentVariable("MEC_STANDINS"), "directory.xml"));
                 foreach (XmlElement s in doc.DocumentElement.SelectNodes("Server"))
                 {
                     if (!string.Equals(s.GetAttribute("Host"), server, StringComparison.OrdinalIgnoreCase) ||

@@ -16,8 +16,15 @@ namespace MEC.ServiceHost
         private static void Main()
         {
             string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-            RemotingConfiguration.Configure(config, false);
-            Trace.WriteLine(string.Format("Service host listening as configured in {0}", config), CATEGORY);
+            try
+            {
+                RemotingConfiguration.Configure(config, false);
+                Trace.WriteLine(string.Format("Service started; remoting configured from {0}", config), CATEGORY);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(string.Format("Error: Remoting configuration from {0} failed: {1}", config, ex.Message), CATEGORY);
+            }
             Thread.Sleep(Timeout.Infinite);
         }
     }
