@@ -9,8 +9,9 @@
 #                      transport-agents.xml, directory.xml, the Exchange service stand-ins, run/ (pids)
 # ROOT/registry        Mono's registry (MONO_REGISTRY_PATH); MEC_REGISTRY sets another folder
 # Settings: MEC_AD_MODE=local|remote|landetro (default remote), MEC_UI_MODE=iis|local (default iis),
-#           MEC_MODEXCH (default 5 = Exchange 2013), MEC_WEB_HOST (default localhost).
-# The remoting ports are those of 003_MECSwitchBoard/data/RemotingPorts.xml. Build first (dotnet build AddOn.sln).
+#           MEC_MODEXCH (default 5 = Exchange 2013), MEC_WEB_HOST (default localhost),
+#           MEC_PORTS="backend attendant avupdater" (default: the ports of 003_MECSwitchBoard/data/RemotingPorts.xml).
+# Build first (dotnet build AddOn.sln).
 set -e
 BOOT=0
 if [ "$1" = "--boot" ]; then BOOT=1; shift; fi
@@ -25,8 +26,7 @@ UI_MODE=${MEC_UI_MODE:-iis}
 MODEXCH=${MEC_MODEXCH:-5}
 WEB=${MEC_WEB_HOST:-localhost}
 DATA=$REPO/003_MECSwitchBoard/data
-port() { awk -v s="$1" '/<PORT>/{gsub(/[^0-9]/,"");p=$0} $0 ~ "<SERVICE>"s"<"{print p}' "$DATA/RemotingPorts.xml"; }
-PB=$(port MECBackend); PA=$(port MECAttendant); PV=$(port MECAVUpdater)
+port() { awk -v s="$1" '/<PORT>/{gsub(/[^0-9]/,"");p=$0} $0 ~ "<SERVICE>"s"<"{print p}' "$2/RemotingPorts.xml"; }
 
 # Service table: name, display name, start type, runtime copy (named after the process), program, dependents.
 SERVICES="MECBackend|MailEssentials Backend|Manual|$P/Backend/Bin/MailEssentials.Backend.Service|
@@ -89,6 +89,12 @@ some_files() {
 rm -rf "$P" "$H" "$REG/LocalMachine/software/landetro"
 mkdir -p "$P" "$H/Exchange" "$H/run"
 cp "$DATA"/registrykey.ini "$DATA"/Services.xml "$DATA"/RemotingPorts.xml "$DATA"/MEC.Services.config "$DATA"/MECSwitchBoard.exe.config "$P/"
+PB=$(port MECBackend "$DATA"); PA=$(port MECAttendant "$DATA"); PV=$(port MECAVUpdater "$DATA")
+if [ -n "$MEC_PORTS" ]; then
+    read -r NB NA NV <<< "$MEC_PORTS"
+    sed -i "s/\b$PB\b/$NB/g; s/\b$PA\b/$NA/g; s/\b$PV\b/$NV/g" "$P/RemotingPorts.xml" "$P/MEC.Services.config" "$P/MECSwitchBoard.exe.config"
+    PB=$NB; PA=$NA; PV=$NV
+fi
 
 KEY='SOFTWARE\LANDETRO\MailEssentials'
 reg "$KEY" Path string "$P/"
