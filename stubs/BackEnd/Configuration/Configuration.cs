@@ -1,5 +1,6 @@
 // Stand-in for the product's antispam configuration object (reached by .NET remoting in the
-// Attendant service). Its values live in an XML file named by the appSettings key "AntispamConfigFile".
+// Attendant service). Its values live in an XML file named by the appSettings key "AntispamConfigFile";
+// changes are kept until WriteRefresh writes them to the file.
 using System;
 using System.Configuration;
 using System.IO;
@@ -22,11 +23,13 @@ namespace SelraNix.ML.MECS
         void WriteRefresh();
 
         void GetMoveToExchangeUsernamePassword(out string username, out string password);
+
+        void SetMoveToExchangeUsernamePassword(string username, string password);
     }
 
     public class Configuration : MarshalByRefObject, IConfiguration
     {
-        private AntispamSettings m_settings;
+        private AntispamSettings m_pending;
 
         public static IConfiguration CreateInstance()
         {
@@ -40,7 +43,7 @@ namespace SelraNix.ML.MECS
 
         public void SetQuarantinePath(string path)
         {
-            Settings.QuarantinePath = path;
+            Pending.QuarantinePath = path;
         }
 
         public string GetQuarantineURL()
@@ -55,8 +58,8 @@ namespace SelraNix.ML.MECS
 
         public void SetQuarURL(int siteId, string url)
         {
-            Settings.QuarSiteId = siteId;
-            Settings.QuarantineURL = url;
+            Pending.QuarSiteId = siteId;
+            Pending.QuarantineURL = url;
         }
 
         public void WriteRefresh()
@@ -66,13 +69,19 @@ namespace SelraNix.ML.MECS
             {
                 s.Serialize(fs, Settings);
             }
-            m_settings = null;
+            m_pending = null;
         }
 
         public void GetMoveToExchangeUsernamePassword(out string username, out string password)
         {
             username = Settings.MoveToExchangeUsername;
             password = Settings.MoveToExchangePassword;
+        }
+
+        public void SetMoveToExchangeUsernamePassword(string username, string password)
+        {
+            Pending.MoveToExchangeUsername = username;
+            Pending.MoveToExchangePassword = password;
         }
 
         public override object InitializeLifetimeService()
@@ -92,15 +101,27 @@ namespace SelraNix.ML.MECS
         {
             get
             {
-                if (m_settings == null)
+                if (m_pending != null)
                 {
-                    XmlSerializer s = new XmlSerializer(typeof(AntispamSettings));
-                    using (FileStream fs = new FileStream(SettingsFile, FileMode.Open, FileAccess.Read))
-                    {
-                        m_settings = (AntispamSettings)s.Deserialize(fs);
-                    }
+                    return m_pending;
                 }
-                return m_settings;
+                XmlSerializer s = new XmlSerializer(typeof(AntispamSettings));
+                using (FileStream fs = new FileStream(SettingsFile, FileMode.Open, FileAccess.Read))
+                {
+                    return (AntispamSettings)s.Deserialize(fs);
+                }
+            }
+        }
+
+        private AntispamSettings Pending
+        {
+            get
+            {
+                if (m_pending == null)
+                {
+                    m_pending = Settings;
+                }
+                return m_pending;
             }
         }
     }
