@@ -1152,6 +1152,7 @@ namespace MECSwitchBoard
             InvokeForUI(uiDelegateEnableControl, caller.btnOK, state);
             InvokeForUI(uiDelegateEnableControl, caller.btnMteSpecifyUserAccount, state);
             InvokeForUI(uiDelegateEnableControl, caller.groupBxMTEF, state);
+            InvokeForUI(uiDelegateEnableControl, caller.groupBxEmailProc, state);
             if (state)
             {
                 InvokeForUI(uiDelegateEnableControl, caller.groupBxIISConfig, GroupBxIISConfigState);

@@ -46,6 +46,7 @@ copy_programs() {
     for f in "$REPO"/bin/MECSwitchBoard/*.exe "$REPO"/bin/MECSwitchBoard/*.dll; do
         [ -f "$f" ] && put "$f" "$P/$(basename "$f")"
     done
+    put "$REPO/bin/E2k7Wiz/e2k7wiz.exe" "$P/e2k7wiz.exe" && chmod +x "$P/e2k7wiz.exe"
     [ -f "$H/mono-runtime" ] || cp "$(readlink -f "$(command -v mono)")" "$H/mono-runtime"
     echo "$SERVICES" | while IFS='|' read -r name display start cmd deps; do
         mkdir -p "$(dirname "$cmd")"
@@ -254,6 +255,18 @@ cat > "$P/ActionServices/Bin/MailEssentials.ActionServices.exe.config" <<EOF
     </application>
   </system.runtime.remoting>
   $TRACE
+</configuration>
+EOF
+cat > "$P/e2k7wiz.exe.config" <<EOF
+<?xml version="1.0" encoding="utf-8"?>
+<configuration>
+  <system.runtime.remoting>
+    <application>
+      <client>
+        <wellknown type="SelraNix.ML.MECS.Configuration, MEC.ConfigurationServices" url="tcp://localhost:$PA/Configuration.rem" />
+      </client>
+    </application>
+  </system.runtime.remoting>
 </configuration>
 EOF
 for e in MSExchangeTransport SMTPSVC; do printf '<?xml version="1.0" encoding="utf-8"?>\n<configuration />\n' > "$H/Exchange/$e.exe.config"; done
