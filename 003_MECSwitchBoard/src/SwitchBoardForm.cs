@@ -850,8 +850,8 @@ namespace MECSwitchBoard
         public int RemotingPortAttendant { get; set; }
 
         /// <summary>
-        /// Set true at load and read after each worker run to choose between clearing switch mode
-        /// and the rollback message.
+        /// Set true at load and after the rollback message, and read after each worker run to choose
+        /// between clearing switch mode and the rollback message.
         /// </summary>
         public bool RemotingPortSwitchSuccess { get; set; }
 
@@ -1015,6 +1015,7 @@ namespace MECSwitchBoard
                 {
                     DisplayMsgBox(Resources.MSG_ServiceRunPortRefused_RollbackErr, false);
                 }
+                RemotingPortSwitchSuccess = true;
             }
 
             // Reassign rolled back port numbers

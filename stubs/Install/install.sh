@@ -178,7 +178,7 @@ printf '<?xml version="1.0" encoding="utf-8"?>\n<ShortcutSettings>\n  <HostId>%s
 
 # Web UI configuration: web.config is the active one, the twin is the other mode's.
 webconfig() {
-    printf '<?xml version="1.0" encoding="utf-8"?>\n<configuration>\n  <system.web>\n    %s\n  </system.web>\n</configuration>\n' "$2" > "$1"
+    printf '<?xml version="1.0" encoding="utf-8"?>\n<configuration>\n  <appSettings>\n    <add key="ConfigurationServiceUrl" value="tcp://localhost:%s/ConfigurationService.rem" />\n  </appSettings>\n  <system.web>\n    %s\n  </system.web>\n</configuration>\n' "$PA" "$2" > "$1"
 }
 mkdir -p "$P/WwwConf"
 if [ "$AD_MODE" = local ]; then AUTH_IIS='<authentication mode="Windows" />'; else

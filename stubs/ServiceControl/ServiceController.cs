@@ -3,7 +3,8 @@
 // environment variable MEC_STANDINS:
 // <Services><Service Name="" DisplayName="" Command="" Arguments="" CanStop="true"><DependentService>name</DependentService></Service></Services>
 // Start runs Command with Arguments and records the process id in <MEC_STANDINS>/run/<Name>.pid;
-// the service is Running while that process lives; Stop ends it.
+// the service is StartPending until it deletes <Name>.starting there (its path is handed over in the
+// environment variable MEC_SERVICE_STARTING_FILE), then Running while that process lives; Stop ends it.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -74,7 +75,11 @@ namespace System.ServiceProcess
             get
             {
                 Entry(m_serviceName);
-                return RunningProcess() != null ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+                if (RunningProcess() == null)
+                {
+                    return ServiceControllerStatus.Stopped;
+                }
+                return File.Exists(StartingFile) ? ServiceControllerStatus.StartPending : ServiceControllerStatus.Running;
             }
         }
 
@@ -88,9 +93,11 @@ namespace System.ServiceProcess
             ProcessStartInfo psi = new ProcessStartInfo(entry.GetAttribute("Command"), entry.GetAttribute("Arguments"));
             psi.UseShellExecute = false;
             psi.WorkingDirectory = Path.GetDirectoryName(entry.GetAttribute("Command"));
+            psi.EnvironmentVariables["MEC_SERVICE_STARTING_FILE"] = StartingFile;
+            Directory.CreateDirectory(RunFolder);
+            File.WriteAllText(StartingFile, string.Empty);
             using (Process p = Process.Start(psi))
             {
-                Directory.CreateDirectory(RunFolder);
                 File.WriteAllText(PidFile, p.Id.ToString());
             }
         }
@@ -152,6 +159,11 @@ namespace System.ServiceProcess
         private string PidFile
         {
             get { return Path.Combine(RunFolder, m_serviceName + ".pid"); }
+        }
+
+        private string StartingFile
+        {
+            get { return Path.Combine(RunFolder, m_serviceName + ".starting"); }
         }
 
         private static XmlElement Entry(string name)

@@ -4,6 +4,7 @@
 // port the service listens on; the objects it serves are the wellknown entries of that file.
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Runtime.Remoting;
 using System.Threading;
 
@@ -24,6 +25,11 @@ namespace MEC.ServiceHost
             catch (Exception ex)
             {
                 Trace.WriteLine(string.Format("Error: Remoting configuration from {0} failed: {1}", config, ex.Message), CATEGORY);
+            }
+            string starting = Environment.GetEnvironmentVariable("MEC_SERVICE_STARTING_FILE");
+            if (!string.IsNullOrEmpty(starting))
+            {
+                File.Delete(starting);
             }
             Thread.Sleep(Timeout.Infinite);
         }
