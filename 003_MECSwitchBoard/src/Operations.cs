@@ -1778,7 +1778,7 @@ namespace MECSwitchBoard
                 hlp.WriteRegistryEntry(hlp.ProductRegKey, @"Setup", "ConfigVirtualDir",
                     uiSettings.VirtualDir, RegistryValueKind.String);
                 hlp.WriteRegistryEntry(hlp.ProductRegKey, @"Setup", "IISWebSiteId",
-                    uiSettings.WebSiteNum, RegistryValueKind.String);
+                    uiSettings.WebSiteNum.ToString(), RegistryValueKind.String);
                 hlp.WriteRegistryEntry(hlp.ProductRegKey, @"Setup", "IISWebSiteUrl",
                     uiSettings.WebAddressRoot, RegistryValueKind.String);
                 hlp.WriteRegistryEntry(hlp.ProductRegKey, @"Setup", "RssVirtualDir",

@@ -173,6 +173,7 @@ cat > "$P/Attendant/Data/ASettings.xml" <<EOF
   <PlugIn Enabled="true"><Path>bin\MEC.QuarantineCleanup.dll</Path><Type>MEC.QuarantineCleanup.Plugin</Type></PlugIn>
 </ASettings>
 EOF
+ln -s ASettings.xml "$P/Attendant/Data/asettings.xml"  # Windows names ignore case; the SwitchBoard writes both spellings
 printf '<?xml version="1.0" encoding="utf-8"?>\n<ShortcutSettings>\n  <HostId>%s</HostId>\n</ShortcutSettings>\n' \
     "$([ "$UI_MODE" = iis ] && echo 0 || echo 1)" > "$P/MEC.ConfigurationShortcut.xml"
 
@@ -233,6 +234,7 @@ EOF
 server_config "$P/Backend/Bin/MailEssentials.Backend.Service" "$PB" \
 "    <add key=\"QuarStorePath\" value=\"$P/EmailSecurity/QuarStoreFB\" />
 " ""
+sed -i 's|<appSettings>|<appSettings file="..\\Data\\product.config">|' "$P/Backend/Bin/MailEssentials.Backend.Service.exe.config"
 server_config "$P/Attendant/Bin/MailEssentials.Attendant.Service" "$PA" \
 "    <add key=\"RulesFile\" value=\"../../Data/rules.xml\" />
     <add key=\"AntispamConfigFile\" value=\"../../Antispam/Data/antispam.xml\" />
