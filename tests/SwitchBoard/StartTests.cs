@@ -23,8 +23,22 @@ namespace Tests.SwitchBoard
         private readonly string m_oldFolder = Environment.CurrentDirectory;
         internal readonly int[] Ports = { FreePort(), FreePort(), FreePort() };
 
+        // Remoting's client types can be registered once a process only: one install serves every class of the run.
+        private static StandInInstall s_shared;
+
         public StandInInstall()
         {
+            if (s_shared != null)
+            {
+                m_root = s_shared.m_root;
+                Ports = s_shared.Ports;
+                ProductFolder = s_shared.ProductFolder;
+                Environment.CurrentDirectory = ProductFolder;
+                return;
+            }
+            s_shared = this;
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => Remove();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Remove();
             string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
             ProcessStartInfo psi = new ProcessStartInfo("bash", string.Format("\"{0}/stubs/Install/install.sh\" \"{1}\"", repo, m_root));
             psi.UseShellExecute = false;
@@ -46,6 +60,15 @@ namespace Tests.SwitchBoard
 
         public void Dispose()
         {
+            Environment.CurrentDirectory = m_oldFolder;
+        }
+
+        private void Remove()
+        {
+            if (!Directory.Exists(m_root))
+            {
+                return;
+            }
             foreach (string service in new[] { "MECBackend", "MECAttendant", "MECAVUpdater", "MSExchangeTransport", "SMTPSVC" })
             {
                 using (ServiceController sc = new ServiceController(service))
@@ -56,7 +79,6 @@ namespace Tests.SwitchBoard
                     }
                 }
             }
-            Environment.CurrentDirectory = m_oldFolder;
             Directory.Delete(m_root, true);
         }
 
