@@ -33,6 +33,7 @@ namespace Tests.SwitchBoard
         {
             IntPtr handle = form.Handle;
             Settings settings = new Settings(form);
+            settings.AttendantServicePort = new RemotingPorts().Load().PortList[1].Port;
             settings.ToggleFunctionsForRemoting(false);
             Assert.True(settings.Load());
             Thread agentCheck = (Thread)Field(settings, "deferredWorkThread");
@@ -205,13 +206,14 @@ namespace Tests.SwitchBoard
                 Assert.True(File.Exists(Path.Combine(store, "EmailSecurity/QuarStoreFB/Malware/malware3.eml")));
                 Assert.Contains(store + "/EmailSecurity/QuarStoreFB\"", Text("Backend/Data/product.config"));
                 Assert.Contains(store + "/EmailSecurity/QuarStoreFB\"", Text("Attendant/Data/product.config"));
-                Assert.Equal(store + "/Antispam/Quarantine", SelraNix.ML.MECS.Configuration.CreateInstance().GetQuarantinePath());
+                Assert.Equal(store + "/Antispam/Quarantine", form.hlp.GetAntiSpamConfigSrv().GetQuarantinePath());
                 Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(m_product, "Antispam/Quarantine")));
                 Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(m_product, "EmailSecurity/QuarStoreFB")));
 
                 Load(form);
                 Assert.Equal(store, form.txtBxQuarStoreLocation.Text);
                 Assert.Equal("1.5 " + Res.RES_Megabytes, form.lblQuarStoreSize.Text);
+                Master(Apply(form, () => form.txtBxQuarStoreLocation.Text = m_product));
             }
         }
 
@@ -240,15 +242,17 @@ namespace Tests.SwitchBoard
             using (SwitchBoardForm form = new SwitchBoardForm())
             {
                 Operations op = Apply(form, () => form.txtBxQuarPublicURL.Text = "quarantine.example.local/Quarantine");
+                string before = ((Options)Field(form, "opt")).QuarStorePublicUrlLoad;
                 Assert.Equal(Res.MSG_QuarStorePublicUrl_Err, Rejected(op));
                 ((Options)Field(form, "opt")).QuarStorePublicUrl = "ftp://quarantine.example.local/Quarantine";
                 Assert.Equal(Res.MSG_QuarStorePublicUrl_Err, Rejected(op));
 
                 Master(Apply(form, () => form.txtBxQuarPublicURL.Text = "https://quarantine.example.local/Quarantine"));
 
-                Assert.Equal("https://quarantine.example.local/Quarantine", SelraNix.ML.MECS.Configuration.CreateInstance().GetQuarantineURL());
+                Assert.Equal("https://quarantine.example.local/Quarantine", form.hlp.GetAntiSpamConfigSrv().GetQuarantineURL());
                 Load(form);
                 Assert.Equal("https://quarantine.example.local/Quarantine", form.txtBxQuarPublicURL.Text);
+                form.hlp.SetQuarantinePublicURL(before);
             }
         }
     }
