@@ -25,6 +25,15 @@ namespace Tests.SwitchBoard
             return Agents.Select(a => doc.Elements().Single(e => (string)e.Attribute("Identity") == a).Attribute("Enabled").Value).ToArray();
         }
 
+        // The Helpers as Settings.Load leaves them, on the Attendant's current port.
+        private static Helpers Hlp()
+        {
+            Helpers hlp = new Helpers();
+            hlp.AttendantServicePort = new RemotingPorts().Load().PortList[1].Port;
+            hlp.ExchangeInstalled = hlp.SetExchangeInstalled();
+            return hlp;
+        }
+
         private static void Master(SwitchBoardForm form, Helpers hlp, bool enable)
         {
             Options opt = new Options();
@@ -40,8 +49,7 @@ namespace Tests.SwitchBoard
         [Fact]
         public void DisableAndEnableProcessingSwitchTheFourAgents()
         {
-            Helpers hlp = new Helpers();
-            hlp.ExchangeInstalled = hlp.SetExchangeInstalled();
+            Helpers hlp = Hlp();
             using (SwitchBoardForm form = new SwitchBoardForm())
             {
                 Master(form, hlp, false);
@@ -71,13 +79,14 @@ namespace Tests.SwitchBoard
         [Fact]
         public void WizardExitShowsTheStoredAccount()
         {
-            SelraNix.ML.MECS.IConfiguration cfg = SelraNix.ML.MECS.Configuration.CreateInstance();
+            Helpers hlp = Hlp();
+            SelraNix.ML.MECS.IConfiguration cfg = hlp.GetAntiSpamConfigSrv();
             cfg.SetMoveToExchangeUsernamePassword("EXAMPLE\\mover", "pw");
             cfg.WriteRefresh();
             using (SwitchBoardForm form = new SwitchBoardForm())
             {
                 System.IntPtr handle = form.Handle;
-                form.HelpersProp = new Helpers();
+                form.HelpersProp = hlp;
                 typeof(SwitchBoardForm).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, new Settings(form));
                 typeof(SwitchBoardForm).GetMethod("MteExisting", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
                 Assert.Equal("EXAMPLE\\mover", form.lbMtEUsername.Text);
