@@ -124,10 +124,8 @@ namespace MECSwitchBoard
         private Configuration OpenConfigFile()
         {
             FileInfo landetroFileInfo = new FileInfo(Path.Combine(hlp.ProductFolderWWWConf, "web.config"));
-            VirtualDirectoryMapping vDir = new VirtualDirectoryMapping(landetroFileInfo.DirectoryName, true, landetroFileInfo.Name);
-            WebConfigurationFileMap fileMap = new WebConfigurationFileMap();
-            fileMap.VirtualDirectories.Add("/", vDir);
-            return System.Web.Configuration.WebConfigurationManager.OpenMappedWebConfiguration(fileMap, "/");
+            ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap { ExeConfigFilename = landetroFileInfo.FullName };
+            return ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
         }
 
         private void ReloadUsers()

@@ -165,6 +165,7 @@ for d in Data Attendant/Data Antispam/Data Backend/Data EmailSecurity/Data; do
 </WCFClientSettings>
 EOF
 done
+ln -s Data "$P/Attendant/data"; ln -s Data "$P/Backend/data"  # the SwitchBoard writes these spellings too
 cat > "$P/Attendant/Data/ASettings.xml" <<EOF
 <?xml version="1.0" encoding="utf-8"?>
 <ASettings>
@@ -313,6 +314,7 @@ cat > "$H/directory.xml" <<EOF
 <Directory>
   <Server Host="dc1.example.local" Port="389" SSL="false" LandetroDirectory="false"><Account User="administrator" Domain="EXAMPLE" Password="Passw0rd" /></Server>
   <Server Host="dc1.example.local" Port="636" SSL="true" LandetroDirectory="false"><Account User="administrator" Domain="EXAMPLE" Password="Passw0rd" /></Server>
+  <Server Host="dc2.example.local" Port="389" SSL="false" LandetroDirectory="false"><Account User="administrator" Domain="EXAMPLE" Password="Passw0rd" /></Server>
   <Server Host="directory.example.local" Port="389" SSL="false" LandetroDirectory="true"><Account User="admin" Domain="directory" Password="Dir-Passw0rd" /></Server>
 </Directory>
 EOF

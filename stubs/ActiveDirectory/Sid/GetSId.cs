@@ -34,13 +34,12 @@ namespace MEC.Sid
             bool landetro;
             bool bound = Bind(server, user, pwd, port, ssl, out landetro);
             isLandetroDir = landetro;
-            return bound && !landetro;
+            return bound;
         }
 
         public static bool IsLandetroDirectoryTestSuccessful(string server, string user, string pwd, int port, bool ssl, out bool isLandetroDir)
         {
-            bool bound = Bind(server, user, pwd, port, ssl, out isLandetroDir);
-            return bound && isLandetroDir;
+            return Bind(server, user, pwd, port, ssl, out isLandetroDir);
         }
 
         private static bool Bind(string server, string user, string pwd, int port, bool ssl, out bool isLandetroDir)
