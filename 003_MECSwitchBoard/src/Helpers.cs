@@ -1279,7 +1279,7 @@ namespace MECSwitchBoard
                     return true;
                 }
 
-                foreach (XmlNode traceNode in traceListNodes[0].ChildNodes)
+                foreach (XmlNode traceNode in traceListNodes[0].ChildNodes.Cast<XmlNode>().ToList())
                 {
                     switch (traceNode.NodeType)
                     {

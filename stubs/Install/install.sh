@@ -211,7 +211,7 @@ cat > "$P/Attendant/Data/UserManagement.xml" <<EOF
 EOF
 
 # Back-end services: each a copy of the service host with its own .config (remoting server, port).
-TRACE='<system.diagnostics><trace autoflush="true"><listeners><add name="ServiceLog" type="System.Diagnostics.TextWriterTraceListener" initializeData="../Logs/service.log" /></listeners></trace></system.diagnostics>'
+TRACE='<system.diagnostics><trace autoflush="true"><listeners><add name="ServiceLog" type="System.Diagnostics.TextWriterTraceListener" initializeData="../Logs/service.log" /><add name="ServiceConsole" type="System.Diagnostics.ConsoleTraceListener" /></listeners></trace></system.diagnostics>'
 server_config() {
     mkdir -p "$(dirname "$1")"
     cat > "$1.exe.config" <<EOF

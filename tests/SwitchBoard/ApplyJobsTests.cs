@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using MECSwitchBoard;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Tests.SwitchBoard
+{
+    /// <summary>
+    /// Apply's jobs and Clear logs on a stand-in install: the controls are changed on a loaded form,
+    /// read back as Apply reads them, and Operations.Master runs as the worker runs it.
+    /// </summary>
+    public class ApplyJobsTests : IClassFixture<StandInInstall>
+    {
+        private const string KEY = @"HKEY_LOCAL_MACHINE\SOFTWARE\LANDETRO\MailEssentials";
+        private static readonly string[] LogFolders = { "Logs", "Antispam/Logs", "EmailSecurity/Logs", "WwwConf/Logs", "smtpwebhook/Logs", "ActionServices/Logs", "Attendant/Logs", "Backend/Logs" };
+        private readonly string P;
+
+        public ApplyJobsTests(StandInInstall install)
+        {
+            P = install.ProductFolder;
+        }
+
+        private static object Field(object o, string name)
+        {
+            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        private static SwitchBoardForm Loaded(out Settings settings)
+        {
+            SwitchBoardForm form = new SwitchBoardForm();
+            IntPtr handle = form.Handle;
+            settings = new Settings(form);
+            settings.ToggleFunctionsForRemoting(false);
+            Assert.True(settings.Load());
+            Thread agentCheck = (Thread)Field(settings, "deferredWorkThread");
+            while (!agentCheck.Join(50))
+            {
+                Application.DoEvents();
+            }
+            return form;
+        }
+
+        // Apply reads the controls (batch work); Clear logs sets its flag instead.
+        private static void Master(bool batchWork, List<string> services, Action<SwitchBoardForm> change)
+        {
+            Settings settings;
+            using (SwitchBoardForm form = Loaded(out settings))
+            {
+                Options opt = (Options)Field(form, "opt");
+                change(form);
+                if (batchWork)
+                {
+                    settings.Read();
+                }
+                else
+                {
+                    opt.ClearDebugLogs = true;
+                }
+                new Operations(opt, (Helpers)Field(form, "hlp"), services, (UIModeSettings)Field(form, "uiSettings"),
+                    (IISVirtualDirectory.IISVirDir)Field(form, "iisVirDir"), (RemoteDirectory)Field(form, "remoteDir"), form).Master(batchWork);
+            }
+        }
+
+        [Fact]
+        public void DebugOffWritesEveryKeyCommentsBothListenersAndRestartsServices()
+        {
+            string pidFile = Path.Combine(Environment.GetEnvironmentVariable("MEC_STANDINS"), "run", "MSExchangeTransport.pid");
+            string pid = File.ReadAllText(pidFile);
+
+            Master(true, new List<string> { "MSExchangeTransport" }, form => form.chkEnableDebug.Checked = false);
+
+            foreach (string key in new[] { "", @"\Antispam", @"\EmailSecurity", @"\ActionServices", @"\Attendant", @"\Backend", @"\WwwConf", @"\smtpWebHook" })
+            {
+                Assert.Equal(0, Registry.GetValue(KEY + key + @"\Config", "Debug", null));
+            }
+            string config = File.ReadAllText(P + "Backend/Bin/MailEssentials.Backend.Service.exe.config");
+            Assert.Equal(2, Regex.Matches(config, "<!--<add").Count);
+            Assert.NotEqual(pid, File.ReadAllText(pidFile));
+        }
+
+        [Fact]
+        public void KeepCopyOnWritesOneToProductConfig()
+        {
+            File.WriteAllText(P + "Data/product.config", "<appSettings><add key=\"SourceArchives\" value=\"0\" /></appSettings>");
+
+            Master(true, new List<string>(), form => form.chkKeepCopy.Checked = true);
+
+            Assert.Contains("key=\"SourceArchives\" value=\"1\"", File.ReadAllText(P + "Data/product.config"));
+        }
+
+        [Fact]
+        public void FailedMailNotifyOffDisablesOnlyThatPlugIn()
+        {
+            Master(true, new List<string>(), form => form.chkFMNotify.Checked = false);
+
+            XmlDocument doc = new XmlDocument();
+            doc.Load(P + "Attendant/Data/ASettings.xml");
+            Assert.Equal("false false true", string.Join(" ", doc.SelectNodes("//PlugIn/@Enabled").Cast<XmlNode>().Select(a => a.Value)));
+        }
+
+        [Fact]
+        public void ClearLogsEmptiesTheEightLogFoldersOnly()
+        {
+            Master(false, new List<string>(), form => { });
+
+            Assert.All(LogFolders, d => Assert.Empty(Directory.GetFiles(P + d)));
+            Assert.NotEmpty(Directory.GetFiles(P + "Antispam/Quarantine/Spam"));
+        }
+
+        [Fact]
+        public void ApplyStartsNothingWhenNothingChangedOrTheRestartIsRefused()
+        {
+            Settings settings;
+            using (SwitchBoardForm form = Loaded(out settings))
+            {
+                typeof(SwitchBoardForm).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, settings);
+                MethodInfo apply = typeof(SwitchBoardForm).GetMethod("Apply", BindingFlags.NonPublic | BindingFlags.Instance);
+                List<string> dialogs = new List<string>();
+                using (System.Windows.Forms.Timer answerNo = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    answerNo.Tick += (s, e) =>
+                    {
+                        foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                        {
+                            dialogs.Add(dialog.Text);
+                            dialog.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "No").PerformClick();
+                        }
+                    };
+                    answerNo.Start();
+                    apply.Invoke(form, new object[] { form.btnApply, EventArgs.Empty });
+                    Assert.Empty(dialogs);
+
+                    object debug = Registry.GetValue(KEY + @"\Config", "Debug", null);
+                    form.chkEnableDebug.Checked = !form.chkEnableDebug.Checked;
+                    apply.Invoke(form, new object[] { form.btnApply, EventArgs.Empty });
+                    Assert.Single(dialogs);
+                    Assert.Equal(debug, Registry.GetValue(KEY + @"\Config", "Debug", null));
+                }
+                Assert.Null(Field(form, "op"));
+            }
+        }
+
+        [Fact]
+        public void TracingSettingsChangeBothListenersOfAFileEachWay()
+        {
+            string file = P + "two-listeners.config";
+            File.WriteAllText(file, "<configuration><system.diagnostics><trace><listeners><add name=\"a\" /><add name=\"b\" /></listeners></trace></system.diagnostics></configuration>");
+            Helpers hlp = new Helpers();
+
+            Assert.True(hlp.SetManagedTracingSettings(file, false));
+            Assert.Equal(2, Regex.Matches(File.ReadAllText(file), "<!--<add name=\"[ab]\" />-->").Count);
+            Assert.True(hlp.SetManagedTracingSettings(file, true));
+            Assert.Equal(2, Regex.Matches(File.ReadAllText(file), "<add name=\"[ab]\" />").Count);
+            Assert.DoesNotContain("<!--", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void FailedMailsNotifyOptionWithoutThatPlugInChangesNothing()
+        {
+            string file = P + "no-plugin.xml";
+            string xml = "<?xml version=\"1.0\"?>\n<ASettings><PlugIn Enabled=\"true\"><Path>bin\\MEC.Other.dll</Path><Type>T</Type></PlugIn></ASettings>";
+            File.WriteAllText(file, xml);
+
+            Assert.False(new FailedMailsNotifyOption { ASettingsFilePath = file }.SetOption(false));
+            Assert.Equal(xml, File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void DeleteDebugLogsWithAnEmptyLogFolderFailsAndDeletesNothing()
+        {
+            Directory.CreateDirectory(P + "Backend/Logs");
+            File.WriteAllText(P + "Backend/Logs/kept.log", "x");
+            Registry.SetValue(KEY + @"\WwwConf\Config", "LogDir", "");
+            try
+            {
+                Assert.False(new Helpers().DeleteDebugLogs());
+                Assert.True(File.Exists(P + "Backend/Logs/kept.log"));
+            }
+            finally
+            {
+                Registry.SetValue(KEY + @"\WwwConf\Config", "LogDir", P + "WwwConf/Logs/");
+            }
+        }
+    }
+}
