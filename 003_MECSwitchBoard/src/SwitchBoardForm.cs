@@ -946,7 +946,7 @@ namespace MECSwitchBoard
         {
             if (statusForm != null)
             {
-                statusForm.Hide();
+                statusForm.Invoke(new MethodInvoker(statusForm.Hide));
             }
         }
 
@@ -954,7 +954,7 @@ namespace MECSwitchBoard
         {
             if (statusForm != null && !statusForm.Visible)
             {
-                statusForm.Visible = true;
+                statusForm.Invoke(new MethodInvoker(statusForm.Show));
             }
         }
 

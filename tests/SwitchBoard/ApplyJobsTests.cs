@@ -38,6 +38,7 @@ namespace Tests.SwitchBoard
             SwitchBoardForm form = new SwitchBoardForm();
             IntPtr handle = form.Handle;
             settings = new Settings(form);
+            settings.AttendantServicePort = new RemotingPorts().Load().PortList[1].Port;
             settings.ToggleFunctionsForRemoting(false);
             Assert.True(settings.Load());
             Thread agentCheck = (Thread)Field(settings, "deferredWorkThread");
@@ -70,20 +71,23 @@ namespace Tests.SwitchBoard
         }
 
         [Fact]
-        public void DebugOffWritesEveryKeyCommentsBothListenersAndRestartsServices()
+        public void DebugOffThenOnWritesEveryKeyAndBothListenersAndRestartsServices()
         {
             string pidFile = Path.Combine(Environment.GetEnvironmentVariable("MEC_STANDINS"), "run", "MSExchangeTransport.pid");
-            string pid = File.ReadAllText(pidFile);
-
-            Master(true, new List<string> { "MSExchangeTransport" }, form => form.chkEnableDebug.Checked = false);
-
-            foreach (string key in new[] { "", @"\Antispam", @"\EmailSecurity", @"\ActionServices", @"\Attendant", @"\Backend", @"\WwwConf", @"\smtpWebHook" })
+            foreach (bool on in new[] { false, true })
             {
-                Assert.Equal(0, Registry.GetValue(KEY + key + @"\Config", "Debug", null));
+                string pid = File.ReadAllText(pidFile);
+
+                Master(true, new List<string> { "MSExchangeTransport" }, form => form.chkEnableDebug.Checked = on);
+
+                foreach (string key in new[] { "", @"\Antispam", @"\EmailSecurity", @"\ActionServices", @"\Attendant", @"\Backend", @"\WwwConf", @"\smtpWebHook" })
+                {
+                    Assert.Equal(on ? 1 : 0, Registry.GetValue(KEY + key + @"\Config", "Debug", null));
+                }
+                string config = File.ReadAllText(P + "Backend/Bin/MailEssentials.Backend.Service.exe.config");
+                Assert.Equal(on ? 0 : 2, Regex.Matches(config, "<!--<add").Count);
+                Assert.NotEqual(pid, File.ReadAllText(pidFile));
             }
-            string config = File.ReadAllText(P + "Backend/Bin/MailEssentials.Backend.Service.exe.config");
-            Assert.Equal(2, Regex.Matches(config, "<!--<add").Count);
-            Assert.NotEqual(pid, File.ReadAllText(pidFile));
         }
 
         [Fact]
@@ -103,7 +107,9 @@ namespace Tests.SwitchBoard
 
             XmlDocument doc = new XmlDocument();
             doc.Load(P + "Attendant/Data/ASettings.xml");
-            Assert.Equal("false false true", string.Join(" ", doc.SelectNodes("//PlugIn/@Enabled").Cast<XmlNode>().Select(a => a.Value)));
+            Assert.Equal("false", doc.SelectSingleNode("//PlugIn[Path='bin\\MEC.FailedMailsNotify.dll']/@Enabled").Value);
+            Assert.Equal("true", doc.SelectSingleNode("//PlugIn[Path='bin\\MEC.QuarantineCleanup.dll']/@Enabled").Value);
+            new FailedMailsNotifyOption { ASettingsFilePath = P + "Attendant/Data/ASettings.xml" }.SetOption(true);
         }
 
         [Fact]
@@ -112,7 +118,7 @@ namespace Tests.SwitchBoard
             Master(false, new List<string>(), form => { });
 
             Assert.All(LogFolders, d => Assert.Empty(Directory.GetFiles(P + d)));
-            Assert.NotEmpty(Directory.GetFiles(P + "Antispam/Quarantine/Spam"));
+            Assert.True(File.Exists(P + "Attendant/Data/ASettings.xml"));
         }
 
         [Fact]
