@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -126,6 +127,9 @@ namespace Tests.SwitchBoard
             {
                 IntPtr handle = form.Handle;
                 Settings settings = new Settings(form);
+                // Another class may have switched the Attendant's port: the program then follows it, as here.
+                int[] ports = new RemotingPorts().Load().PortList.Select(p => p.Port).ToArray();
+                settings.AttendantServicePort = ports[1];
                 settings.ToggleFunctionsForRemoting(false);
 
                 Assert.True(settings.Load());
@@ -136,7 +140,7 @@ namespace Tests.SwitchBoard
                     Application.DoEvents();
                 }
                 Options opt = (Options)typeof(SwitchBoardForm).GetField("opt", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                Assert.Equal(m_install.Ports, opt.RemotingPortsLoad);
+                Assert.Equal(ports, opt.RemotingPortsLoad);
                 Assert.Equal(MECuiModes.IISMODE, opt.UIModeLoad);
                 Assert.True(opt.EnableDebugLoggingLoad && opt.KeepEmailCopyLoad && opt.FailedMailsNotifyLoad && opt.QuarStoreMatch);
                 Assert.Equal(m_install.ProductFolder, opt.QuarStorePathLoad);
