@@ -28,24 +28,10 @@ namespace Tests.SwitchBoard
             P = install.ProductFolder;
         }
 
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
         private static SwitchBoardForm Loaded(out Settings settings)
         {
             SwitchBoardForm form = new SwitchBoardForm();
-            IntPtr handle = form.Handle;
-            settings = new Settings(form);
-            settings.AttendantServicePort = new RemotingPorts().Load().PortList[1].Port;
-            settings.ToggleFunctionsForRemoting(false);
-            Assert.True(settings.Load());
-            Thread agentCheck = (Thread)Field(settings, "deferredWorkThread");
-            while (!agentCheck.Join(50))
-            {
-                Application.DoEvents();
-            }
+            settings = StandInInstall.Load(form);
             return form;
         }
 
@@ -55,7 +41,7 @@ namespace Tests.SwitchBoard
             Settings settings;
             using (SwitchBoardForm form = Loaded(out settings))
             {
-                Options opt = (Options)Field(form, "opt");
+                Options opt = (Options)StandInInstall.Field(form, "opt");
                 change(form);
                 if (batchWork)
                 {
@@ -65,8 +51,8 @@ namespace Tests.SwitchBoard
                 {
                     opt.ClearDebugLogs = true;
                 }
-                new Operations(opt, (Helpers)Field(form, "hlp"), services, (UIModeSettings)Field(form, "uiSettings"),
-                    (IISVirtualDirectory.IISVirDir)Field(form, "iisVirDir"), (RemoteDirectory)Field(form, "remoteDir"), form).Master(batchWork);
+                new Operations(opt, (Helpers)StandInInstall.Field(form, "hlp"), services, (UIModeSettings)StandInInstall.Field(form, "uiSettings"),
+                    (IISVirtualDirectory.IISVirDir)StandInInstall.Field(form, "iisVirDir"), (RemoteDirectory)StandInInstall.Field(form, "remoteDir"), form).Master(batchWork);
             }
         }
 
@@ -150,7 +136,7 @@ namespace Tests.SwitchBoard
                     Assert.Single(dialogs);
                     Assert.Equal(debug, Registry.GetValue(KEY + @"\Config", "Debug", null));
                 }
-                Assert.Null(Field(form, "op"));
+                Assert.Null(StandInInstall.Field(form, "op"));
             }
         }
 

@@ -23,11 +23,6 @@ namespace Tests.SwitchBoard
         {
         }
 
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
         private static int[] Ports()
         {
             return new RemotingPorts().Load().PortList.Select(p => p.Port).ToArray();
@@ -38,35 +33,17 @@ namespace Tests.SwitchBoard
             return new RemotingPorts().Load().ConfigFileList.Select(f => f.Replace('\\', '/')).Where(File.Exists).ToArray();
         }
 
-        private static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         // The window loaded as the program loads it, the ports typed in and read back as Apply does.
         private static Operations Apply(SwitchBoardForm form, params int[] ports)
         {
-            IntPtr handle = form.Handle;
-            Settings settings = new Settings(form);
-            settings.AttendantServicePort = Ports()[1];
-            settings.ToggleFunctionsForRemoting(false);
-            Assert.True(settings.Load());
-            Thread agentCheck = (Thread)Field(settings, "deferredWorkThread");
-            while (!agentCheck.Join(50))
-            {
-                Application.DoEvents();
-            }
+            Settings settings = StandInInstall.Load(form);
             form.txtBxPortBackend.Text = ports[0].ToString();
             form.txtBxPortAttend.Text = ports[1].ToString();
             form.txtBxPortAVUpdater.Text = ports[2].ToString();
             settings.Read();
             form.RemotingPortSwitchSuccess = true;
-            return new Operations((Options)Field(form, "opt"), form.hlp, new List<string> { "MECAttendant", "MECAVUpdater" },
-                (UIModeSettings)Field(form, "uiSettings"), (IISVirtualDirectory.IISVirDir)Field(form, "iisVirDir"), (RemoteDirectory)Field(form, "remoteDir"), form);
+            return new Operations((Options)StandInInstall.Field(form, "opt"), form.hlp, new List<string> { "MECAttendant", "MECAVUpdater" },
+                (UIModeSettings)StandInInstall.Field(form, "uiSettings"), (IISVirtualDirectory.IISVirDir)StandInInstall.Field(form, "iisVirDir"), (RemoteDirectory)StandInInstall.Field(form, "remoteDir"), form);
         }
 
         private static void Master(Operations op)
@@ -113,7 +90,7 @@ namespace Tests.SwitchBoard
         public void AttendantPortSwitchMovesFilesRegistryAndService()
         {
             int[] ports = Ports();
-            int port = FreePort();
+            int port = StandInInstall.FreePort();
             using (SwitchBoardForm form = new SwitchBoardForm())
             {
                 Operations op = Apply(form, ports[0], port, ports[2]);
@@ -140,7 +117,7 @@ namespace Tests.SwitchBoard
         {
             int[] ports = Ports();
             string before = File.ReadAllText("MEC.Services.config");
-            TcpListener holder = new TcpListener(IPAddress.Any, FreePort());
+            TcpListener holder = new TcpListener(IPAddress.Any, StandInInstall.FreePort());
             holder.Start();
             try
             {
@@ -149,7 +126,7 @@ namespace Tests.SwitchBoard
                 {
                     Operations op = Apply(form, ports[0], held, ports[2]);
                     Assert.Equal(string.Format(MECSwitchBoard.Properties.Resources.MSG_RPort_Avail_Err, held, new RemotingPort().Available(held)), Rejected(op));
-                    Options opt = (Options)Field(form, "opt");
+                    Options opt = (Options)StandInInstall.Field(form, "opt");
                     opt.RemotingPorts[1] = 80;
                     Assert.Equal(MECSwitchBoard.Properties.Resources.MSG_RPort_Range_Err, Rejected(op));
                     opt.RemotingPorts[1] = ports[0];
@@ -175,7 +152,7 @@ namespace Tests.SwitchBoard
             string[] registry = Registry();
             using (SwitchBoardForm form = new SwitchBoardForm())
             {
-                Master(Apply(form, ports[0], FreePort(), ports[2]));
+                Master(Apply(form, ports[0], StandInInstall.FreePort(), ports[2]));
                 Assert.False(form.RemotingPortSwitchSuccess);
             }
             string[] after = Registry();

@@ -83,7 +83,29 @@ namespace Tests.SwitchBoard
             Directory.Delete(m_root, true);
         }
 
-        private static int FreePort()
+        // The window loaded as the program loads it (and reloads it after an Apply), on the Attendant's current
+        // port: another class may have switched it, and the program then follows it, as here.
+        internal static Settings Load(SwitchBoardForm form)
+        {
+            IntPtr handle = form.Handle;
+            Settings settings = new Settings(form);
+            settings.AttendantServicePort = new RemotingPorts().Load().PortList[1].Port;
+            settings.ToggleFunctionsForRemoting(false);
+            Assert.True(settings.Load());
+            Thread agentCheck = (Thread)Field(settings, "deferredWorkThread");
+            while (!agentCheck.Join(50))
+            {
+                Application.DoEvents();
+            }
+            return settings;
+        }
+
+        internal static object Field(object o, string name)
+        {
+            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -125,22 +147,10 @@ namespace Tests.SwitchBoard
         {
             using (SwitchBoardForm form = new SwitchBoardForm())
             {
-                IntPtr handle = form.Handle;
-                Settings settings = new Settings(form);
-                // Another class may have switched the Attendant's port: the program then follows it, as here.
-                int[] ports = new RemotingPorts().Load().PortList.Select(p => p.Port).ToArray();
-                settings.AttendantServicePort = ports[1];
-                settings.ToggleFunctionsForRemoting(false);
+                StandInInstall.Load(form);
 
-                Assert.True(settings.Load());
-
-                Thread agentCheck = (Thread)typeof(Settings).GetField("deferredWorkThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(settings);
-                while (!agentCheck.Join(50))
-                {
-                    Application.DoEvents();
-                }
-                Options opt = (Options)typeof(SwitchBoardForm).GetField("opt", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                Assert.Equal(ports, opt.RemotingPortsLoad);
+                Options opt = (Options)StandInInstall.Field(form, "opt");
+                Assert.Equal(new RemotingPorts().Load().PortList.Select(p => p.Port), opt.RemotingPortsLoad);
                 Assert.Equal(MECuiModes.IISMODE, opt.UIModeLoad);
                 Assert.True(opt.EnableDebugLoggingLoad && opt.KeepEmailCopyLoad && opt.FailedMailsNotifyLoad && opt.QuarStoreMatch);
                 Assert.Equal(m_install.ProductFolder, opt.QuarStorePathLoad);

@@ -23,36 +23,15 @@ namespace Tests.SwitchBoard
             m_product = install.ProductFolder;
         }
 
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        // The window loaded as the program loads it (and reloads it after an Apply).
-        private static Settings Load(SwitchBoardForm form)
-        {
-            IntPtr handle = form.Handle;
-            Settings settings = new Settings(form);
-            settings.AttendantServicePort = new RemotingPorts().Load().PortList[1].Port;
-            settings.ToggleFunctionsForRemoting(false);
-            Assert.True(settings.Load());
-            Thread agentCheck = (Thread)Field(settings, "deferredWorkThread");
-            while (!agentCheck.Join(50))
-            {
-                Application.DoEvents();
-            }
-            return settings;
-        }
-
         // The edits made in the window, then read as Apply reads them.
         private static Operations Apply(SwitchBoardForm form, Action edit)
         {
-            Settings settings = Load(form);
+            Settings settings = StandInInstall.Load(form);
             edit();
             settings.UIModeUpdated(null, null);
             settings.Read();
-            return new Operations((Options)Field(form, "opt"), form.hlp, new List<string> { "MECAttendant" },
-                (UIModeSettings)Field(form, "uiSettings"), (IISVirtualDirectory.IISVirDir)Field(form, "iisVirDir"), (RemoteDirectory)Field(form, "remoteDir"), form);
+            return new Operations((Options)StandInInstall.Field(form, "opt"), form.hlp, new List<string> { "MECAttendant" },
+                (UIModeSettings)StandInInstall.Field(form, "uiSettings"), (IISVirtualDirectory.IISVirDir)StandInInstall.Field(form, "iisVirDir"), (RemoteDirectory)StandInInstall.Field(form, "remoteDir"), form);
         }
 
         // Runs the action with every message box it shows closed; returns the boxes' texts.
@@ -134,7 +113,7 @@ namespace Tests.SwitchBoard
                     new[] { "ConfigVirtualDir", "IISWebSiteId", "IISWebSiteUrl" }.Select(v => Reg("Setup", v)));
                 Assert.Contains("<HostId>0</HostId>", Text("MEC.ConfigurationShortcut.xml"));
 
-                Load(form);
+                StandInInstall.Load(form);
                 Assert.Equal("MEConf", form.txtBxVirtualDir.Text);
                 Assert.StartsWith("Intranet", form.cmbWebsites.Text);
                 Assert.Equal("http://localhost:8080/MEConf", form.txtBxIISAddress.Text);
@@ -149,13 +128,13 @@ namespace Tests.SwitchBoard
                 string iisConfig = Text("WwwConf/web.config");
                 Assert.Equal(new[] { Res.MSG_UIModeLocal_Warn }, Master(Apply(form, () => form.radioBtnCassini.Checked = true)));
 
-                Assert.DoesNotContain(((UIModeSettings)Field(form, "uiSettings")).VirtualDirLoad, VirtualDirs(1).Concat(VirtualDirs(2)));
+                Assert.DoesNotContain(((UIModeSettings)StandInInstall.Field(form, "uiSettings")).VirtualDirLoad, VirtualDirs(1).Concat(VirtualDirs(2)));
                 Assert.Contains("Enabled=\"true\">\n    <Path>bin\\MEC.Cassini.Host.dll", Text("Attendant/Data/ASettings.xml").Replace("\r", ""));
                 Assert.Equal(iisConfig, Text("WwwConf/web.config.iis"));
                 Assert.False(File.Exists(Path.Combine(m_product, "WwwConf/web.config.cassini")));
                 Assert.Contains("<HostId>1</HostId>", Text("MEC.ConfigurationShortcut.xml"));
                 Assert.Contains("<Value Name=\"UIMODE\">1</Value>", Text("Data/rules.xml"));
-                Load(form);
+                StandInInstall.Load(form);
                 Assert.True(form.radioBtnCassini.Checked);
 
                 Master(Apply(form, () => form.radioBtnIIS.Checked = true));
@@ -178,7 +157,7 @@ namespace Tests.SwitchBoard
                 Operations op = Apply(form, () => form.txtBxVirtualDir.Text = "ME Conf");
                 Assert.Equal(Res.MSG_UIModeIIS_InvalidChars_Err, Rejected(op));
 
-                UIModeSettings ui = (UIModeSettings)Field(form, "uiSettings");
+                UIModeSettings ui = (UIModeSettings)StandInInstall.Field(form, "uiSettings");
                 ui.VirtualDir = ui.RssVirtualDir.ToLower();
                 Assert.Equal(Res.MSG_UIModeIIS_VDSame_Err, Rejected(op));
                 ui.VirtualDir = ui.VirtualDirLoad + "_Services";
@@ -210,7 +189,7 @@ namespace Tests.SwitchBoard
                 Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(m_product, "Antispam/Quarantine")));
                 Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(m_product, "EmailSecurity/QuarStoreFB")));
 
-                Load(form);
+                StandInInstall.Load(form);
                 Assert.Equal(store, form.txtBxQuarStoreLocation.Text);
                 Assert.Equal("1.5 " + Res.RES_Megabytes, form.lblQuarStoreSize.Text);
                 Master(Apply(form, () => form.txtBxQuarStoreLocation.Text = m_product));
@@ -226,7 +205,7 @@ namespace Tests.SwitchBoard
                 Operations op = Apply(form, () => form.txtBxQuarStoreLocation.Text = Path.Combine(m_product, "missing"));
                 Assert.Equal(Res.MSG_QuarStoreLoc_Path_Err, Rejected(op));
 
-                Options opt = (Options)Field(form, "opt");
+                Options opt = (Options)StandInInstall.Field(form, "opt");
                 opt.QuarStorePath = "/";
                 Assert.Equal(Res.MSG_QuarStoreLocFolder_Path_Err, Rejected(op));
                 opt.QuarStorePath = Path.GetTempPath();
@@ -242,15 +221,15 @@ namespace Tests.SwitchBoard
             using (SwitchBoardForm form = new SwitchBoardForm())
             {
                 Operations op = Apply(form, () => form.txtBxQuarPublicURL.Text = "quarantine.example.local/Quarantine");
-                string before = ((Options)Field(form, "opt")).QuarStorePublicUrlLoad;
+                string before = ((Options)StandInInstall.Field(form, "opt")).QuarStorePublicUrlLoad;
                 Assert.Equal(Res.MSG_QuarStorePublicUrl_Err, Rejected(op));
-                ((Options)Field(form, "opt")).QuarStorePublicUrl = "ftp://quarantine.example.local/Quarantine";
+                ((Options)StandInInstall.Field(form, "opt")).QuarStorePublicUrl = "ftp://quarantine.example.local/Quarantine";
                 Assert.Equal(Res.MSG_QuarStorePublicUrl_Err, Rejected(op));
 
                 Master(Apply(form, () => form.txtBxQuarPublicURL.Text = "https://quarantine.example.local/Quarantine"));
 
                 Assert.Equal("https://quarantine.example.local/Quarantine", form.hlp.GetAntiSpamConfigSrv().GetQuarantineURL());
-                Load(form);
+                StandInInstall.Load(form);
                 Assert.Equal("https://quarantine.example.local/Quarantine", form.txtBxQuarPublicURL.Text);
                 form.hlp.SetQuarantinePublicURL(before);
             }
