@@ -283,7 +283,11 @@ namespace SelraNix.ML.QAS.Plugins
                                 if (folderIdType != null)
                                 {
                                     createHelper = new WSCreateHelper(bindingHelper.Binding);
-                                    createHelper.CreateItemFromMIME(mtef.RawDataFullPath, folderIdType);
+                                    if (!createHelper.CreateItemFromMIME(mtef.RawDataFullPath, folderIdType))
+                                    {
+                                        Trace.WriteLine("ERROR: CreateItemFromMIME failed", CATEGORY);
+                                        sRecipientsFailed = sRecipientsFailed + sMailbox + ";";
+                                    }
                                 }
                                 else
                                 {
@@ -352,6 +356,10 @@ namespace SelraNix.ML.QAS.Plugins
 
 					sDomain   = sTokens[1].Trim();
 					sUsername = sTokens[0].Trim();
+				}
+				else
+				{
+					sUsername = sDomainUsername.Trim();
 				}
 
                 Trace.WriteLine(String.Format("Domain:{0} Username:{1}", sDomain, sUsername), CATEGORY);

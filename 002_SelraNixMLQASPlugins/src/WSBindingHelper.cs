@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 
 using MEC;
 using SelraNix.ML.QAS.Plugins;
@@ -22,6 +23,9 @@ namespace SelraNix.ML.QAS.Plugins
 
 
         private const bool TraceToConsole = false;
+
+        // Hosts of the EWS URLs bound with AllowSelfSignedCertificates: only their certificates may have an untrusted chain.
+        private static readonly ConcurrentDictionary<string, bool> m_selfSignedHosts = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
 
 
@@ -53,6 +57,7 @@ namespace SelraNix.ML.QAS.Plugins
 				m_binding.Credentials = m_mtef.Credentials;
 
                 m_binding.RequestServerVersionValue = new SelraNix.ML.QAS.Plugins.webref.RequestServerVersion();
+                m_binding.RequestServerVersionValue.Version = m_mtef.ExchangeVersion;
 
                 ConsoleTrace("ServerVersionInfo: " + m_mtef.ExchangeVersion);
 
@@ -60,6 +65,7 @@ namespace SelraNix.ML.QAS.Plugins
 
 				if (m_mtef.AllowSelfSignedCertificates)
 				{
+					m_selfSignedHosts[new Uri(sBindingUrl).Host] = true;
 					ServicePointManager.ServerCertificateValidationCallback -= RemoteCertificateValidationCallback;
 					ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidationCallback;
 				}
@@ -184,16 +190,18 @@ namespace SelraNix.ML.QAS.Plugins
 
 
 
-        // A callback method to validate the server certificate - used if AllowSelfSignedCertificates = true
-        //
+        // A callback method to validate the server certificate - used if AllowSelfSignedCertificates = true;
+        // a chain error is accepted for the bound EWS hosts only
         private static bool RemoteCertificateValidationCallback(
             Object           sender, 
             X509Certificate  certificate, 
             X509Chain        chain, 
             System.Net.Security.SslPolicyErrors sslPolicyErrors) 
         {
+            HttpWebRequest request = sender as HttpWebRequest;
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None
-                || sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors;
+                || (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors
+                    && request != null && m_selfSignedHosts.ContainsKey(request.RequestUri.Host));
         }
 	}
 }

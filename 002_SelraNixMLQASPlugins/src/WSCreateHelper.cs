@@ -104,7 +104,7 @@ namespace SelraNix.ML.QAS.Plugins
         public static string LastError = "";
 
 
-        public void CreateItemFromMIME(string sFilePath, FolderIdType folderIdType)
+        public bool CreateItemFromMIME(string sFilePath, FolderIdType folderIdType)
         {
             ConsoleTrace("CreateFromMIME...");
 
@@ -154,13 +154,17 @@ namespace SelraNix.ML.QAS.Plugins
                 SelraNix.ML.QAS.Plugins.webref.CreateItemResponseType cIR = m_binding.CreateItem(ci);
 
                 if (cIR.ResponseMessages.Items[0].ResponseClass == SelraNix.ML.QAS.Plugins.webref.ResponseClassType.Error)
+                {
                     ConsoleTrace("Error:" + cIR.ResponseMessages.Items[0].MessageText);
-                else
-                    ConsoleTrace("MIME file item was saved successfully to folder.");
+                    return false;
+                }
+                ConsoleTrace("MIME file item was saved successfully to folder.");
+                return true;
             }
             catch (Exception ex)
             {
                 ConsoleTrace("Exception: " + ex.Message);
+                return false;
             }
             finally
             {

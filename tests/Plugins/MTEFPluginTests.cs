@@ -13,7 +13,7 @@ namespace Tests.Plugins
 	{
 		private const string EWSURL = "http://127.0.0.1/EWS/Exchange.asmx";
 		private const string CAUGHT = "Top of Information Store/Inbox/Spam/Caught";
-		private static readonly string[] s_keys = { "ewsUrl", "actions", "folder", "recipients" };
+		private static readonly string[] s_keys = { "ewsUrl", "actions", "folder", "raw", "recipients" };
 
 		// A copy of the example's data in a new folder, and an application domain whose config points the plug-in
 		// and the stand-ins at it (the settings are read through ConfigurationManager).
@@ -42,12 +42,12 @@ namespace Tests.Plugins
 		}
 
 		// Runs the plug-in as the example does (Init, ProcessItem unless actions < 0, Uninit) in its own domain.
-		private static Hashtable Run(string ewsUrl, int actions, string folder, out string dir, params string[] recipients)
+		private static Hashtable Run(string ewsUrl, int actions, string folder, string raw, out string dir, params string[] recipients)
 		{
 			AppDomain domain = NewDomain(ewsUrl, out dir);
 			try
 			{
-				object[] values = { ewsUrl, actions, folder, recipients };
+				object[] values = { ewsUrl, actions, folder, raw, recipients };
 				for (int i = 0; i < s_keys.Length; i++)
 					domain.SetData(s_keys[i], values[i]);
 				domain.DoCallBack(RunInDomain);
@@ -68,7 +68,7 @@ namespace Tests.Plugins
 			int actions = (int)domain.GetData("actions");
 			if (actions >= 0)
 			{
-				Item item = Program.BuildItem(actions, (string)domain.GetData("folder"), "sample.eml", (string[])domain.GetData("recipients"));
+				Item item = Program.BuildItem(actions, (string)domain.GetData("folder"), (string)domain.GetData("raw"), (string[])domain.GetData("recipients"));
 				PluginFlags flags = PluginFlags.pfNone;
 				result["ProcessItem"] = plugin.ProcessItem(item, new Hashtable(), ref flags);
 				foreach (DictionaryEntry property in item.Properties)
@@ -88,7 +88,7 @@ namespace Tests.Plugins
 		public void InitAndUninitWithTheExampleConfig()
 		{
 			string dir;
-			Hashtable result = Run(EWSURL, -1, null, out dir);
+			Hashtable result = Run(EWSURL, -1, null, "sample.eml", out dir);
 			Assert.Equal(true, result["Init"]);
 			Assert.Equal(true, result["Uninit"]);
 		}
@@ -99,7 +99,7 @@ namespace Tests.Plugins
 		public void FilesTheMessageIntoEachMailbox(string ewsUrl)
 		{
 			string dir;
-			Hashtable result = Run(ewsUrl, ItemSchema.MES_ACTION_MOVE_TO_EXCHANGE_FOLDER | 0x100, "Inbox\\Spam\\Caught", out dir, "a.smith@example.com", "bob@example.com");
+			Hashtable result = Run(ewsUrl, ItemSchema.MES_ACTION_MOVE_TO_EXCHANGE_FOLDER | 0x100, "Inbox\\Spam\\Caught", "sample.eml", out dir, "a.smith@example.com", "bob@example.com");
 			Assert.Equal(true, result["ProcessItem"]);
 			Assert.Equal(0x100, result[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION]);
 			Assert.Equal(false, result[ItemSchema.MES_ACTIONS_PROP_TRIGGER_GLOBAL_ACTION]);
@@ -112,12 +112,52 @@ namespace Tests.Plugins
 		public void RecipientWithoutMailboxStaysAndTriggersGlobalAction()
 		{
 			string dir;
-			Hashtable result = Run(EWSURL, ItemSchema.MES_ACTION_MOVE_TO_EXCHANGE_FOLDER, "Inbox\\Spam\\Caught", out dir, "nobody@example.com", "robert@example.com");
+			Hashtable result = Run(EWSURL, ItemSchema.MES_ACTION_MOVE_TO_EXCHANGE_FOLDER, "Inbox\\Spam\\Caught", "sample.eml", out dir, "nobody@example.com", "robert@example.com");
 			Assert.Equal(true, result["ProcessItem"]);
 			Assert.Equal(new string[] { "nobody@example.com" }, result[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST]);
 			Assert.Equal(true, result[ItemSchema.MES_ACTIONS_PROP_TRIGGER_GLOBAL_ACTION]);
 			Assert.Single(Filed(dir, "bob@example.com"));
 			Assert.False(Directory.Exists(Path.Combine(dir, "store", "nobody@example.com")));
+		}
+
+		[Fact]
+		public void MissingRawFileKeepsEveryRecipientAndTriggersGlobalAction()
+		{
+			string dir;
+			Hashtable result = Run(EWSURL, ItemSchema.MES_ACTION_MOVE_TO_EXCHANGE_FOLDER, "Inbox\\Spam\\Caught", "missing.eml", out dir, "a.smith@example.com", "bob@example.com");
+			Assert.Equal(true, result["ProcessItem"]);
+			Assert.Equal(new string[] { "alice@example.com", "bob@example.com" }, result[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST]);
+			Assert.Equal(true, result[ItemSchema.MES_ACTIONS_PROP_TRIGGER_GLOBAL_ACTION]);
+			Assert.Empty(Filed(dir, "bob@example.com"));
+		}
+
+		[Fact]
+		public void SelfSignedCertificatesAreAcceptedForTheBoundHostOnly()
+		{
+			string dir;
+			AppDomain domain = NewDomain(EWSURL, out dir);
+			try
+			{
+				domain.DoCallBack(ValidateCertificatesInDomain);
+				Assert.Equal(new bool[] { true, false, true }, (bool[])domain.GetData("result"));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
+		private static void ValidateCertificatesInDomain()
+		{
+			MTEFInfoClass mtef = new MTEFInfoClass();
+			mtef.EWSUrl = "https://mail.example.com/EWS/Exchange.asmx";
+			mtef.AllowSelfSignedCertificates = true;
+			new WSBindingHelper(mtef).AutoDiscoverAndBind("alice@example.com");
+			System.Net.Security.SslPolicyErrors chain = System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors;
+			AppDomain.CurrentDomain.SetData("result", new bool[] {
+				System.Net.ServicePointManager.ServerCertificateValidationCallback(System.Net.WebRequest.Create(mtef.EWSUrl), null, null, chain),
+				System.Net.ServicePointManager.ServerCertificateValidationCallback(System.Net.WebRequest.Create("https://other.example.net/"), null, null, chain),
+				System.Net.ServicePointManager.ServerCertificateValidationCallback(System.Net.WebRequest.Create("https://other.example.net/"), null, null, System.Net.Security.SslPolicyErrors.None) });
 		}
 
 		[Theory]
@@ -126,7 +166,7 @@ namespace Tests.Plugins
 		public void EmptyFolderOrNoMoveBitChangesNothing(int actions, string folder, bool expected)
 		{
 			string dir;
-			Hashtable result = Run(EWSURL, actions, folder, out dir, "a.smith@example.com");
+			Hashtable result = Run(EWSURL, actions, folder, "sample.eml", out dir, "a.smith@example.com");
 			Assert.Equal(expected, result["ProcessItem"]);
 			Assert.Equal(actions, result[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION]);
 			Assert.False(result.ContainsKey(ItemSchema.MES_ACTIONS_PROP_TRIGGER_GLOBAL_ACTION));
