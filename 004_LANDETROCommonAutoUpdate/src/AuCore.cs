@@ -477,10 +477,12 @@ namespace LANDETRO.Common.AutoUpdate
 			try
 			{
 				string filename = Process.GetCurrentProcess().MainModule.FileName + ".plugins.xml";
-				StreamReader f = new StreamReader(filename);
 				XmlDocument fdoc = new XmlDocument();
 				fdoc.XmlResolver = null;
-				fdoc.Load(f);
+				using (StreamReader f = new StreamReader(filename))
+				{
+					fdoc.Load(f);
+				}
       
 				XmlReaderSettings settings = new XmlReaderSettings();
 				settings.XmlResolver = null;
