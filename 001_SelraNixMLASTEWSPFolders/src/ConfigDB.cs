@@ -37,18 +37,25 @@ namespace SelraNix.ML.AST.EWSPFolders
 			dbCommand.Connection = dbConnection;
 
 			dbCommand.CommandText="SELECT ham_tok_file, spam_tok_file FROM antispam2_spamfilter";
-			dbConnection.Open();
-			OleDbDataReader mydr =  dbCommand.ExecuteReader();
-
-			while(mydr.Read())
+			OleDbDataReader mydr = null;
+			try
 			{
-				t.Add("hamfile",mydr.GetString(0));
-				t.Add("spamfile",mydr.GetString(1));
-			}
-			mydr.Dispose();
+				dbConnection.Open();
+				mydr =  dbCommand.ExecuteReader();
 
-			dbConnection.Close();
-			dbConnection.Dispose();
+				while(mydr.Read())
+				{
+					t.Add("hamfile",mydr.GetString(0));
+					t.Add("spamfile",mydr.GetString(1));
+				}
+			}
+			finally
+			{
+				if (mydr != null)
+					mydr.Dispose();
+				dbConnection.Close();
+				dbConnection.Dispose();
+			}
 			
 			return t;
 		}
