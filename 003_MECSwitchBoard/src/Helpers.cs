@@ -498,13 +498,14 @@ namespace MECSwitchBoard
                     RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\MSExchangeIS\VirusScan", true);
                     if (subKey == null)
                     {
-                        subKey = Registry.LocalMachine.
-                                OpenSubKey(@"SYSTEM\CurrentControlSet\Services\MSExchangeIS", true).
-                                CreateSubKey("VirusScan");
+                        using (RegistryKey isKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\MSExchangeIS", true))
+                        {
+                            subKey = isKey.CreateSubKey("VirusScan");
+                        }
 
                         subKey.SetValue("EnableScanDeletion", 1);
                         subKey.SetValue("ScanningThreads", 3);
-                        subKey.SetValue("ScanRtf ", 1);
+                        subKey.SetValue("ScanRtf", 1);
                         subKey.SetValue("ScanTimeout", 180);
                     }
                     subKey.SetValue("Library", sPath);
@@ -513,6 +514,7 @@ namespace MECSwitchBoard
                     subKey.SetValue("ProactiveScanning", Convert.ToInt32(true));
                     subKey.SetValue("", "LANDETRO AV scanner for Microsoft Exchange Information Store");
                     subKey.SetValue("ReloadNow", 1);
+                    subKey.Close();
                 }
                 return true;
             }
@@ -546,7 +548,10 @@ namespace MECSwitchBoard
                 configNode.Attributes.Append(attribute);
                 configNode.Attributes.Append(attribute2);
 
-                appSettingsNode.ReplaceChild(configNode, oldNode);
+                if (oldNode == null)
+                    appSettingsNode.AppendChild(configNode);
+                else
+                    appSettingsNode.ReplaceChild(configNode, oldNode);
                 xmlDoc.Save(productConfigFile);
                 Trace.WriteLine(string.Format("Written <add key={0} value={1}> to product.config", sKey, sNewValue), CATEGORY);
                 return true;
@@ -565,14 +570,14 @@ namespace MECSwitchBoard
                 Trace.WriteLine("Deleting debug logs...", CATEGORY);
 
                 List<string> filesToDelete = new List<string>();
-                filesToDelete.AddRange(Directory.GetFiles(DebugFolder));
-                filesToDelete.AddRange(Directory.GetFiles(DebugMEFolder));
-                filesToDelete.AddRange(Directory.GetFiles(DebugMSECFolder));
-                filesToDelete.AddRange(Directory.GetFiles(DebugWwwConfFolder));
-                filesToDelete.AddRange(Directory.GetFiles(DebugsmtpWebHookFolder));
-                filesToDelete.AddRange(Directory.GetFiles(DebugActionsFolder));
-                filesToDelete.AddRange(Directory.GetFiles(DebugAttendantFolder));
-                filesToDelete.AddRange(Directory.GetFiles(DebugBackendFolder));
+                foreach (string folder in new string[] { DebugFolder, DebugMEFolder, DebugMSECFolder, DebugWwwConfFolder,
+                    DebugsmtpWebHookFolder, DebugActionsFolder, DebugAttendantFolder, DebugBackendFolder })
+                {
+                    if (Directory.Exists(folder))
+                    {
+                        filesToDelete.AddRange(Directory.GetFiles(folder));
+                    }
+                }
 
                 foreach ( string file in filesToDelete)
                 {                    
@@ -617,14 +622,16 @@ namespace MECSwitchBoard
 
                     try
                     {
-                        DirectoryEntry check = new DirectoryEntry(smtpBindIISPath);
-                        if (check.Name.CompareTo(bindingGUID) != 0)
+                        using (DirectoryEntry check = new DirectoryEntry(smtpBindIISPath))
                         {
-                            return false;
-                        }
-                        else
-                        {
-                            Trace.WriteLine("SMTP Binding Exists", CATEGORY);
+                            if (check.Name.CompareTo(bindingGUID) != 0)
+                            {
+                                return false;
+                            }
+                            else
+                            {
+                                Trace.WriteLine("SMTP Binding Exists", CATEGORY);
+                            }
                         }
                     }
                     catch
@@ -1003,7 +1010,7 @@ namespace MECSwitchBoard
             StringBuilder sb = new StringBuilder();
             try
             {
-                using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     MD5 md5 = new MD5CryptoServiceProvider();
                     returnVal = md5.ComputeHash(fs);
@@ -1180,7 +1187,7 @@ namespace MECSwitchBoard
         {
             string returnPath = string.Empty;
             string[] foldersArray = path.Split(new char[] { Path.DirectorySeparatorChar });
-            int foldersCount = 0; 
+            int foldersCount = -1; 
             for (int i = 0; i < foldersArray.Length; i++)
             {
                 if ((String.Equals(foldersArray[i], product, StringComparison.InvariantCultureIgnoreCase) ||
@@ -1191,7 +1198,7 @@ namespace MECSwitchBoard
                 }
             }
 
-            if (foldersCount == 0)
+            if (foldersCount == -1)
             { 
                 foldersCount = foldersArray.Length-1;
             }
@@ -1248,6 +1255,7 @@ namespace MECSwitchBoard
         internal bool SetManagedTracingSettings(string sAppConfigFile, bool bEnableTracing)
         {
             string stracingPath = "//configuration/system.diagnostics/trace/listeners";
+            XmlTextReader xmlReader = null;
 
             try
             {
@@ -1261,7 +1269,7 @@ namespace MECSwitchBoard
                 }
 
                 XmlDocument xmlDoc = new XmlDocument();
-                XmlTextReader xmlReader = new XmlTextReader(sAppConfigFile);
+                xmlReader = new XmlTextReader(sAppConfigFile);
                 xmlReader.XmlResolver = null;
                 xmlDoc.Load(xmlReader);
                 XmlNodeList traceListNodes = xmlDoc.SelectNodes(stracingPath);
@@ -1318,6 +1326,8 @@ namespace MECSwitchBoard
             catch (Exception e)
             {
                 Trace.WriteLine( "Error: "+e.Message, CATEGORY);
+                if (xmlReader != null)
+                    xmlReader.Close();
                 return false;
             }
         }//SetManagedTracingSettings()

@@ -131,7 +131,9 @@ namespace MECSwitchBoard
                     ADSettings.RemoteAD.IsSSL = form.chkLandetroDirSSL.Checked;
                     ADSettings.RemoteAD.Username = form.txtBxLandetroDirUser.Text;
                     ADSettings.RemoteAD.Password = form.txtBxLandetroDirPassword.Text;
-                    ADSettings.RemoteAD.Port = Convert.ToInt32(form.txtBxLandetroDirPort.Text);
+                    int port;
+                    Int32.TryParse(form.txtBxLandetroDirPort.Text, out port);
+                    ADSettings.RemoteAD.Port = port;
                     ADSettings.RemoteAD.Server = form.txtBxLandetroDirHost.Text;
                 }
                 else
@@ -149,7 +151,9 @@ namespace MECSwitchBoard
                 ADSettings.RemoteAD = new RemoteAD();
                 ADSettings.IsLocalAD = true;
             }
-            this.WcfPort = Convert.ToInt32(form.txtBxLandetroDirWCFPort.Text);
+            int wcfPort;
+            Int32.TryParse(form.txtBxLandetroDirWCFPort.Text, out wcfPort);
+            this.WcfPort = wcfPort;
 
         }
 

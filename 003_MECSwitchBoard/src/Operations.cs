@@ -757,8 +757,11 @@ namespace MECSwitchBoard
                         this.OpMessage(MECSwitchBoard.Properties.Resources.RES_EnableMSEC);
                         Trace.WriteLine("*** OPERATION: Enabling VSAPI processing ***", CATEGORY);
 
-                        IRule ewsConfig = hlp.GetAntiMalwareConfigSrv().Read("Rule://ews/default");
+                        ConfigurationService ewsConfigService = hlp.GetAntiMalwareConfigSrv();
+                        IRule ewsConfig = ewsConfigService.Read("Rule://ews/default");
                         Int32 IsEWSInformationStoreScanningEnabled = Convert.ToInt32(ewsConfig.GetValue("ENABLED"));
+                        ewsConfig.Close();
+                        ewsConfigService.UnInit();
                         bool EWSEnabled = (IsEWSInformationStoreScanningEnabled == 1 ? true : false);
                         Trace.WriteLine(String.Format("EWS Information Store scanning is enabled: {0}", EWSEnabled), CATEGORY);
                         if (!hlp.WriteVSAPIRegistryEntry(!EWSEnabled))
@@ -1040,7 +1043,7 @@ namespace MECSwitchBoard
                     try
                     {
                         //copy file
-                        File.Copy(remotingPorts.ConfigFileList[i], fileBackup, true);
+                        File.Copy(fileName, fileBackup, true);
                         
                         //always clean up Read-only
                         FileAttributes attributes = File.GetAttributes(fileBackup);
@@ -1212,11 +1215,8 @@ namespace MECSwitchBoard
                     int sourcePort = originalUrl.Port;
                     if (sourcePort ==  currentPort)
                     {
-                        UriBuilder newUrl = new UriBuilder();
-                        newUrl.Scheme = originalUrl.Scheme;
-                        newUrl.Host = originalUrl.Host;
+                        UriBuilder newUrl = new UriBuilder(originalUrl);
                         newUrl.Port = targetPort;
-                        newUrl.Path = originalUrl.PathAndQuery;
 
                         bool writeResult = hlp.WriteRegistryEntry(hlp.ProductRegKeyAS, "Config", keyNames[i], newUrl.ToString(),
                             RegistryValueKind.String);
@@ -1801,11 +1801,12 @@ namespace MECSwitchBoard
         /// <returns></returns>
         private bool SwitchCassiniHost(string path, bool pEnabled)
         {
+            XmlTextReader r = null;
             try
             {
                 this.OpProgress();
                 XmlDocument ourXmlDocument = new XmlDocument();
-                XmlTextReader r = new XmlTextReader(Path.Combine(path, @"Data\asettings.xml"));
+                r = new XmlTextReader(Path.Combine(path, @"Data\asettings.xml"));
                 r.XmlResolver = null;
                 ourXmlDocument.Load(r);
 
@@ -1827,6 +1828,8 @@ namespace MECSwitchBoard
             catch (Exception ex)
             {
                 Trace.WriteLine(String.Format("Error: Error whilst modifying ASettings.xml: {0}",ex.Message), CATEGORY);
+                if (r != null)
+                    r.Close();
                 return false;
             }
         }
@@ -1888,10 +1891,12 @@ namespace MECSwitchBoard
             string wResult = string.Empty;
             this.OpProgress();
             this.OpMessage(MECSwitchBoard.Properties.Resources.RES_UIMode_Config);
+            ConfigurationService configService = null;
+            IRule rule = null;
             try
             {
-                ConfigurationService configService = hlp.GetAntiMalwareConfigSrv();
-                IRule rule = configService.Read("Rule://general/<General>");
+                configService = hlp.GetAntiMalwareConfigSrv();
+                rule = configService.Read("Rule://general/<General>");
                 rule.SetValue("UIMODE", uimode);
                 configService.Write(rule, false);
                 //close the rule
@@ -1905,6 +1910,10 @@ namespace MECSwitchBoard
             catch (Exception ex)
             {
                 Trace.WriteLine(String.Format("Error: Error whilst Setting UIMode in Configuration Database {0}", ex.Message), CATEGORY);
+                if (rule != null)
+                    rule.Close();
+                if (configService != null)
+                    configService.UnInit();
                 return false;
             }
         }
@@ -2360,7 +2369,8 @@ namespace MECSwitchBoard
             if (!this.remoteDir.ADSettings.IsLocalAD)
             {
                 if (this.remoteDir.ADSettings.RemoteAD.Port < 1 || 
-                    this.remoteDir.ADSettings.RemoteAD.Port > 65535)
+                    this.remoteDir.ADSettings.RemoteAD.Port > 65535 ||
+                    (this.remoteDir is LandetroDirectory && (((LandetroDirectory)this.remoteDir).WcfPort < 1 || ((LandetroDirectory)this.remoteDir).WcfPort > 65535)))
                 {
                     this.ManageError(Properties.Resources.MSG_RemoteDir_PortRange_Err);
                 return false;

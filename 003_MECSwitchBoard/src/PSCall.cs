@@ -80,6 +80,7 @@ namespace MECSwitchBoard
             catch (Exception ex)
             {
                 Diag.Trace.WriteLine(string.Format("Error: Error whilst checking for Transport Agents: {0}", ex.Message), CATEGORY);
+                allEnabled = false;
             }
             return allEnabled;
         }

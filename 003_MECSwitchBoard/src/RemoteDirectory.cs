@@ -164,7 +164,7 @@ namespace MECSwitchBoard
             }
             catch (Exception ex)
             {
-                Diag.Trace.WriteLine(string.Format("Error: Error whilst loading users from User Management Profile - UserManagement.xml.", ex.Message), CATEGORY);
+                Diag.Trace.WriteLine(string.Format("Error: Error whilst loading users from User Management Profile - UserManagement.xml: {0}", ex.Message), CATEGORY);
             }
         }
 
@@ -196,7 +196,9 @@ namespace MECSwitchBoard
                     ADSettings.RemoteAD.IsSSL = form.chkRDirSSL.Checked;
                     ADSettings.RemoteAD.Username = form.txtBxRDirUser.Text;
                     ADSettings.RemoteAD.Password = form.txtBxRDirPassword.Text;
-                    ADSettings.RemoteAD.Port = Convert.ToInt32(form.txtBxRDirPort.Text);
+                    int port;
+                    Int32.TryParse(form.txtBxRDirPort.Text, out port);
+                    ADSettings.RemoteAD.Port = port;
                     ADSettings.RemoteAD.Server = form.txtBxRDirHost.Text;
                 }
                 else

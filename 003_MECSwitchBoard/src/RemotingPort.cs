@@ -156,11 +156,8 @@ namespace MECSwitchBoard
                             Int32 port = uri.Port;
                             if (port == currentPort)
                             {
-                                UriBuilder builder = new UriBuilder();
-                                builder.Scheme = uri.Scheme;
-                                builder.Host = uri.Host;
+                                UriBuilder builder = new UriBuilder(uri);
                                 builder.Port = targetPort;
-                                builder.Path = uri.PathAndQuery;
                                 elem.RemoveAttribute(attribute);
                                 elem.SetAttribute(attribute, builder.ToString());
                                 doc.Save(configFile);
@@ -174,11 +171,8 @@ namespace MECSwitchBoard
                             Int32 port = uri.Port;
                             if (port == currentPort)
                             {
-                                UriBuilder builder = new UriBuilder();
-                                builder.Scheme = uri.Scheme;
-                                builder.Host = uri.Host;
+                                UriBuilder builder = new UriBuilder(uri);
                                 builder.Port = targetPort;
-                                builder.Path = uri.PathAndQuery;
                                 elem.InnerText = builder.ToString();
                                 doc.Save(configFile);
 
@@ -211,11 +205,8 @@ namespace MECSwitchBoard
                             
                         if (port == currentPort)
                         {
-                            UriBuilder builder = new UriBuilder();
-                            builder.Scheme = uri.Scheme;
-                            builder.Host = uri.Host;
+                            UriBuilder builder = new UriBuilder(uri);
                             builder.Port = targetPort;
-                            builder.Path = uri.PathAndQuery;
                             elem.RemoveAttribute(attribute);
                             elem.SetAttribute(attribute, builder.ToString());
                             doc.Save(configFile);
@@ -256,7 +247,7 @@ namespace MECSwitchBoard
                 {
                     if (String.Compare(attribute, RemotingPortXPathAttributes.URL, true) == 0)
                     {
-                        Uri uri = new System.Uri(elem.GetAttribute(attribute));
+                        Uri uri = new System.Uri(elem.HasAttributes ? elem.GetAttribute(attribute) : elem.InnerText);
                         if (!portList.Contains(uri.Port) && uri.Port > 0)
                             portList.Add(uri.Port);
                     }

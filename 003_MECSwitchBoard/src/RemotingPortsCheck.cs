@@ -65,7 +65,7 @@ namespace MECSwitchBoard
             }
             catch (Exception e)
             {
-                Trace.WriteLine(String.Format("Error: Error whilst performing Remoting Ports State Check - CheckState()", e.Message), CATEGORY);
+                Trace.WriteLine(String.Format("Error: Error whilst performing Remoting Ports State Check - CheckState(): {0}", e.Message), CATEGORY);
                 return false;
             }
         }
@@ -93,10 +93,10 @@ namespace MECSwitchBoard
                         }
                         else
                         {
-                            using (System.Diagnostics.Process p = System.Diagnostics.Process.GetProcessById(processId))
+                            using (System.Diagnostics.Process p = System.Diagnostics.Process.GetProcessById(tcp.ProcessId))
                             {
                                 // Port being used by other Service/process
-                                Trace.WriteLine(String.Format("Warning: The Remoting Port: [{0}] is being used by Process ID: [{1}] Process [{2}]", port, processId, p.ProcessName), CATEGORY);
+                                Trace.WriteLine(String.Format("Warning: The Remoting Port: [{0}] is being used by Process ID: [{1}] Process [{2}]", port, tcp.ProcessId, p.ProcessName), CATEGORY);
                                 return RemotingPortState.ServiceRunPortInUse;
                             }
                         }
@@ -107,7 +107,7 @@ namespace MECSwitchBoard
             }
             catch (Exception e)
             {
-                Trace.WriteLine(String.Format("Error: Error whilst performing check of Port From Tcp Table - CheckPortFromTcpTable()", e.Message), CATEGORY);
+                Trace.WriteLine(String.Format("Error: Error whilst performing check of Port From Tcp Table - CheckPortFromTcpTable(): {0}", e.Message), CATEGORY);
                 return RemotingPortState.ServiceRunPortFail;
             }
         }

@@ -206,7 +206,8 @@ namespace MECSwitchBoard
                     if (service.Status != ServiceControllerStatus.Running)
                     {
                         Trace.WriteLine(String.Format("Starting Service {0}", sServiceName), CATEGORY);
-                        service.Start();
+                        if (service.Status != ServiceControllerStatus.StartPending)
+                            service.Start();
                         service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 300));
                         Trace.WriteLine(String.Format("Successfully started Service {0}", sServiceName), CATEGORY);
                     }

@@ -133,7 +133,10 @@ namespace MECSwitchBoard
 
                 LoadMTEF();
 
-                LoadRemoteAD();
+                if (!LoadRemoteAD())
+                {
+                    return false;
+                }
 
                 return Persist();
             }
@@ -525,7 +528,17 @@ namespace MECSwitchBoard
         {
             try
             {
-                ADSettings oADSettings = ((MEC.Configuration.Base.IRemotingHelper)new MEC.RemotingActivator().GetObject(typeof(MEC.Configuration.Base.IRemotingHelper))).GetADSettings();
+                ADSettings oADSettings;
+                try
+                {
+                    oADSettings = ((MEC.Configuration.Base.IRemotingHelper)new MEC.RemotingActivator().GetObject(typeof(MEC.Configuration.Base.IRemotingHelper))).GetADSettings();
+                }
+                catch (FileNotFoundException)
+                {
+                    // No ADSettings.xml: RemoteDirectory.Load sets local AD settings
+                    oADSettings = new ADSettings();
+                    oADSettings.IsLocalAD = true;
+                }
 
                 if (!oADSettings.IsLocalAD && oADSettings.RemoteAD.IsLANDETRODirectory)
                 {
@@ -723,7 +736,7 @@ namespace MECSwitchBoard
                 System.Collections.ArrayList iisSiteNames = new System.Collections.ArrayList();
                 List<string> iisSiteList = new List<string>();
 
-                int temp = 1;
+                int temp = 0;
                 for (int i = 0; i < allSites.Count; i++)
                 {
                     string[] sites = (string[])allSites[i];
@@ -1002,7 +1015,7 @@ namespace MECSwitchBoard
                 InvokeForUI(uiDelegateEnableControl, caller.btnApply, true);
 
                 string path = caller.txtBxQuarStoreLocation.Text;
-                opt.MoveMSECQuarStore = !opt.QuarStorePathLoad.Contains(path);
+                opt.MoveMSECQuarStore = !opt.MSECQuarStorePathLoad.Contains(path);
                 opt.MoveMEQuarStore = !opt.MEQuarStorePathLoad.Contains(path);
 
                 FileInfo quarFileInfo = new FileInfo(caller.txtBxQuarStoreLocation.Text);
@@ -1024,7 +1037,7 @@ namespace MECSwitchBoard
             try
             {
                 string path = caller.txtBxQuarStoreLocationUpgrade.Text;
-                opt.MoveMSECQuarStore = !opt.QuarStorePathLoad.Contains(path);
+                opt.MoveMSECQuarStore = !opt.MSECQuarStorePathLoad.Contains(path);
                 opt.MoveMEQuarStore = !opt.MEQuarStorePathLoad.Contains(path);
                 LoadQuarDisplayChange();
 
@@ -1033,7 +1046,7 @@ namespace MECSwitchBoard
 
                 opt.QuarStoreFreeSpace = hlp.GetDriveFreeSpace(qRoot);
                 string qFreeSpaceString = string.Format("{0} {1}", opt.QuarStoreFreeSpace.ToString(), Resources.RES_Gigabytes);
-                InvokeForUI(uiDelegateLabel, caller.lblFreeDiskSpaceVal, qFreeSpaceString);
+                InvokeForUI(uiDelegateLabel, caller.lblFreeDiskSpaceUpgrade, qFreeSpaceString);
                 QuarStoreText();
             }
             catch (Exception ex)

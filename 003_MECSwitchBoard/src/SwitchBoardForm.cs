@@ -798,6 +798,7 @@ namespace MECSwitchBoard
 
             e.Graphics.DrawString(quarLocationESEC, this.Font, Brushes.Black, rectESEC, sf);
             e.Graphics.DrawString(quarLocationAS, this.Font, Brushes.Black, rectAS, sf);
+            sf.Dispose();
             lblProductESECLocation.Visible = false;
             lblProductASLocation.Visible = false;
         }
@@ -996,7 +997,12 @@ namespace MECSwitchBoard
             // Runs on the UI thread once Operations.Master finishes. After settling the switch
             // outcome, it restores controls and closing and ends the poller and status form. It
             // then either exits for OK or reloads settings and reruns the port check.
-            if (RemotingPortSwitchSuccess)
+            if (e.Error != null)
+            {
+                Trace.WriteLine(string.Format("Error: Background operation failed: {0}", e.Error.Message), CATEGORY);
+                DisplayMsgBox(Resources.MSG_InternalError, false);
+            }
+            else if (RemotingPortSwitchSuccess)
             {
                 // Remoting port switch was success. Reset the SwitchBoard status.
                 RemotingPortSwitchMode = false;

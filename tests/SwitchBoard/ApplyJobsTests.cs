@@ -166,15 +166,15 @@ namespace Tests.SwitchBoard
         }
 
         [Fact]
-        public void DeleteDebugLogsWithAnEmptyLogFolderFailsAndDeletesNothing()
+        public void DeleteDebugLogsWithAnEmptyLogFolderDeletesTheOtherLogs()
         {
             Directory.CreateDirectory(P + "Backend/Logs");
-            File.WriteAllText(P + "Backend/Logs/kept.log", "x");
+            File.WriteAllText(P + "Backend/Logs/old.log", "x");
             Registry.SetValue(KEY + @"\WwwConf\Config", "LogDir", "");
             try
             {
-                Assert.False(new Helpers().DeleteDebugLogs());
-                Assert.True(File.Exists(P + "Backend/Logs/kept.log"));
+                Assert.True(new Helpers().DeleteDebugLogs());
+                Assert.False(File.Exists(P + "Backend/Logs/old.log"));
             }
             finally
             {

@@ -116,6 +116,30 @@ namespace Tests.SwitchBoard
             Assert.All(WcfFiles, d => Assert.Contains("directory.example.local:8020/Security", File.ReadAllText(d + "/WCFClientSettings.xml")));
         }
 
+        [Fact]
+        public void LandetroDirectoryPortsThatAreNoNumberAreTestedAndRefusedAsOutOfRange()
+        {
+            using (SwitchBoardForm form = new SwitchBoardForm())
+            {
+                IntPtr handle = form.Handle;
+                LandetroDirectory dir = new LandetroDirectory(null, new Helpers());
+                dir.Load();
+                form.RemoteDirProp = dir;
+                Operations op = new Operations(null, null, null, null, null, dir, form);
+                bool ok = true;
+                foreach (string[] ports in new[] { new[] { "389", "" }, new[] { "x", "8020" } })
+                {
+                    form.txtBxLandetroDirWCFPort.Text = ports[1];
+                    Fill(form.txtBxLandetroDirHost, form.txtBxLandetroDirPort, form.txtBxLandetroDirUser, form.txtBxLandetroDirPassword, "directory.example.local", ports[0], "admin@directory", "Dir-Passw0rd");
+                    Assert.Equal(ports[1] == "" ? Resources.MSG_LandetroDir_Settings_Pass : Resources.MSG_LandetroDir_Settings_Fail,
+                        MessageOf(() => Call(form, "btnLandetroDirTest_Click", null, null)));
+                    Assert.False(dir.ADSettings.IsLocalAD);
+                    Assert.Equal(Resources.MSG_RemoteDir_PortRange_Err, MessageOf(() => ok = (bool)Call(op, "RemoteDirEval")));
+                    Assert.False(ok);
+                }
+            }
+        }
+
         [Theory]
         [InlineData("dc1.example.local", "0", "a", "p", "MSG_RemoteDir_PortRange_Err")]
         [InlineData(" ", "389", "a", "p", "MSG_RemoteDir_Server_Err")]

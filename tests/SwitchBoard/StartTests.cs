@@ -161,6 +161,36 @@ namespace Tests.SwitchBoard
         }
 
         [Fact]
+        public void LoadWithoutADSettingsIsInLocalModeAndFailsOnAnUnreadableOne()
+        {
+            string file = "Attendant/Data/ADSettings.xml";
+            string saved = File.ReadAllText(file);
+            try
+            {
+                File.Delete(file);
+                using (SwitchBoardForm form = new SwitchBoardForm())
+                {
+                    StandInInstall.Load(form);
+                    Assert.True(((RemoteDirectory)StandInInstall.Field(form, "remoteDir")).ADSettingsLoad.IsLocalAD);
+                }
+
+                File.WriteAllText(file, "<ADSettings");
+                using (SwitchBoardForm form = new SwitchBoardForm())
+                {
+                    IntPtr handle = form.Handle;
+                    Settings settings = new Settings(form);
+                    settings.AttendantServicePort = new RemotingPorts().Load().PortList[1].Port;
+                    settings.ToggleFunctionsForRemoting(false);
+                    Assert.False(settings.Load());
+                }
+            }
+            finally
+            {
+                File.WriteAllText(file, saved);
+            }
+        }
+
+        [Fact]
         public void PortCheckStartsServicesAndFindsAPortHeldByAnotherProcess()
         {
             TcpListener holder = new TcpListener(IPAddress.Any, m_install.Ports[0]);

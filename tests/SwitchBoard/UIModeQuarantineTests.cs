@@ -173,6 +173,47 @@ namespace Tests.SwitchBoard
         }
 
         [Fact]
+        public void ConfiguredSiteMissingFromOneSiteSelectsThatSite()
+        {
+            string file = Path.Combine(Environment.GetEnvironmentVariable("MEC_STANDINS"), "iis.xml");
+            string iis = File.ReadAllText(file);
+            object site = Reg("EmailSecurity", "WebSiteNum");
+            XElement sites = XElement.Parse(iis);
+            sites.Elements("Site").Skip(1).Remove();
+            sites.Save(file);
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + KEY + "EmailSecurity", "WebSiteNum", 7);
+            try
+            {
+                using (SwitchBoardForm form = new SwitchBoardForm())
+                {
+                    StandInInstall.Load(form);
+                    Assert.Equal(0, form.cmbWebsites.SelectedIndex);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(file, iis);
+                Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + KEY + "EmailSecurity", "WebSiteNum", site);
+            }
+        }
+
+        [Fact]
+        public void UpgradeLocationShowsItsFreeSpaceOnTheUpgradeTab()
+        {
+            using (SwitchBoardForm form = new SwitchBoardForm())
+            {
+                Settings settings = StandInInstall.Load(form);
+                form.lblFreeDiskSpaceVal.Text = "kept";
+                form.lblFreeDiskSpaceUpgrade.Text = "";
+                form.txtBxQuarStoreLocationUpgrade.Text = m_product;
+                typeof(Settings).GetMethod("QuarStoreUpgradeUpdated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, new object[] { null, null });
+
+                Assert.EndsWith(" " + Res.RES_Gigabytes, form.lblFreeDiskSpaceUpgrade.Text);
+                Assert.Equal("kept", form.lblFreeDiskSpaceVal.Text);
+            }
+        }
+
+        [Fact]
         public void QuarantineMoveCopiesSavesPathsAndEmptiesOldStores()
         {
             string store = Path.GetFullPath(Path.Combine(m_product, "..", "store"));
