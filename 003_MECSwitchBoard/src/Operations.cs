@@ -2366,11 +2366,12 @@ namespace MECSwitchBoard
         }
         private bool RemoteDirEval()
         {
+            LandetroDirectory landetroDir = this.remoteDir as LandetroDirectory;
             if (!this.remoteDir.ADSettings.IsLocalAD)
             {
                 if (this.remoteDir.ADSettings.RemoteAD.Port < 1 || 
                     this.remoteDir.ADSettings.RemoteAD.Port > 65535 ||
-                    (this.remoteDir is LandetroDirectory && (((LandetroDirectory)this.remoteDir).WcfPort < 1 || ((LandetroDirectory)this.remoteDir).WcfPort > 65535)))
+                    (landetroDir != null && (landetroDir.WcfPort < 1 || landetroDir.WcfPort > 65535)))
                 {
                     this.ManageError(Properties.Resources.MSG_RemoteDir_PortRange_Err);
                 return false;

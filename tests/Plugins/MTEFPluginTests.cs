@@ -135,16 +135,7 @@ namespace Tests.Plugins
 		public void SelfSignedCertificatesAreAcceptedForTheBoundHostOnly()
 		{
 			string dir;
-			AppDomain domain = NewDomain(EWSURL, out dir);
-			try
-			{
-				domain.DoCallBack(ValidateCertificatesInDomain);
-				Assert.Equal(new bool[] { true, false, true }, (bool[])domain.GetData("result"));
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-			}
+			Assert.Equal(new bool[] { true, false, true }, (bool[])RunInNewDomain(ValidateCertificatesInDomain, out dir));
 		}
 
 		private static void ValidateCertificatesInDomain()
@@ -177,16 +168,22 @@ namespace Tests.Plugins
 		public void FindFolderPathRules()
 		{
 			string dir;
+			Assert.Equal(new string[] {
+				"alice@example.com/Top of Information Store/Inbox",
+				"alice@example.com/Top of Information Store/Archive/2026",
+				null,
+				null }, (string[])RunInNewDomain(FindFoldersInDomain, out dir));
+			Assert.False(Directory.Exists(Path.Combine(dir, "store", "alice@example.com", "Top of Information Store", "a")));
+		}
+
+		// Runs the callback in a domain of its own (see NewDomain) and answers what it left as "result".
+		private static object RunInNewDomain(CrossAppDomainDelegate callback, out string dir)
+		{
 			AppDomain domain = NewDomain(EWSURL, out dir);
 			try
 			{
-				domain.DoCallBack(FindFoldersInDomain);
-				Assert.Equal(new string[] {
-					"alice@example.com/Top of Information Store/Inbox",
-					"alice@example.com/Top of Information Store/Archive/2026",
-					null,
-					null }, (string[])domain.GetData("result"));
-				Assert.False(Directory.Exists(Path.Combine(dir, "store", "alice@example.com", "Top of Information Store", "a")));
+				domain.DoCallBack(callback);
+				return domain.GetData("result");
 			}
 			finally
 			{
