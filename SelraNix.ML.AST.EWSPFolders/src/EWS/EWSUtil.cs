@@ -103,29 +103,29 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
 
             // Property Tag defines which property we want to retrieve
             // Property type defines data type of return value
-            PathToExtendedFieldType bound = new PathToExtendedFieldType();
-            bound.PropertyTag = "0x0E69";
-            bound.PropertyType = MapiPropertyTypeType.Boolean;
+            PathToExtendedFieldType read = new PathToExtendedFieldType();
+            read.PropertyTag = "0x0E69";
+            read.PropertyType = MapiPropertyTypeType.Boolean;
 
-            PathToExtendedFieldType message_class = new PathToExtendedFieldType();
-            message_class.PropertyTag = "0x65E0";
-            message_class.PropertyType = MapiPropertyTypeType.Binary;
+            PathToExtendedFieldType sourceKey = new PathToExtendedFieldType();
+            sourceKey.PropertyTag = "0x65E0";
+            sourceKey.PropertyType = MapiPropertyTypeType.Binary;
 
-            PathToExtendedFieldType por_subject = new PathToExtendedFieldType();
-            por_subject.PropertyTag = "0x1035";
-            por_subject.PropertyType = MapiPropertyTypeType.String;
+            PathToExtendedFieldType messageId = new PathToExtendedFieldType();
+            messageId.PropertyTag = "0x1035";
+            messageId.PropertyType = MapiPropertyTypeType.String;
 
             PathToExtendedFieldType fromEmail = new PathToExtendedFieldType();
             fromEmail.PropertyTag = "0x0C1F";
             fromEmail.PropertyType = MapiPropertyTypeType.String;
 
             // PidTagMessageClass 
-            PathToExtendedFieldType m_class = new PathToExtendedFieldType();
-            m_class.PropertyTag = "0x001A";
-            m_class.PropertyType = MapiPropertyTypeType.String;
+            PathToExtendedFieldType messageClass = new PathToExtendedFieldType();
+            messageClass.PropertyTag = "0x001A";
+            messageClass.PropertyType = MapiPropertyTypeType.String;
 
 
-            BasePathToElementType[] getPaths = new BasePathToElementType[] { por_subject, message_class, fromEmail, bound, headers, internalDate, m_class };
+            BasePathToElementType[] getPaths = new BasePathToElementType[] { messageId, sourceKey, fromEmail, read, headers, internalDate, messageClass };
             requestGetItems.ItemShape.AdditionalProperties = getPaths;
 
             // Identify items that we want to retrieve columns for
