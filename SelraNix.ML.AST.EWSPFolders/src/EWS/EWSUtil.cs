@@ -252,10 +252,10 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
 
             GetFolderResponseType response = esb.GetFolder(getFolderType);
 
-            FolderInfoResponseMessageType ffrmt = (FolderInfoResponseMessageType)response.ResponseMessages.Items[0];
-            if (ffrmt.ResponseClass == ResponseClassType.Success)
+            FolderInfoResponseMessageType responseMessage = (FolderInfoResponseMessageType)response.ResponseMessages.Items[0];
+            if (responseMessage.ResponseClass == ResponseClassType.Success)
             {
-                return ((FolderInfoResponseMessageType)response.ResponseMessages.Items[0]).Folders[0].FolderId.Id;
+                return responseMessage.Folders[0].FolderId.Id;
             }
             else
             {
