@@ -12,8 +12,8 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
         public static ExchangeServiceBinding  GetExchangeServerBinding(string exchangePath,    string user, string password, string domain)
         {
             ExchangeServiceBinding exBinding = new ExchangeServiceBinding();
-            string ebp = System.Configuration.ConfigurationManager.AppSettings["EWSBypassProxy"];
-            if (ebp == null || (!ebp.Equals("false")))
+            string bypassProxy = System.Configuration.ConfigurationManager.AppSettings["EWSBypassProxy"];
+            if (bypassProxy == null || (!bypassProxy.Equals("false")))
             {
                 exBinding.Proxy = new WebProxy();
             }
@@ -70,8 +70,8 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
                         {
                             updatedItems = new List<ItemType>();
                         }
-                        SyncFolderItemsCreateOrUpdateType uptChg = responseMessage.Changes.Items[i] as SyncFolderItemsCreateOrUpdateType;
-                        updatedItems.Add(uptChg.Item);
+                        SyncFolderItemsCreateOrUpdateType updateChg = responseMessage.Changes.Items[i] as SyncFolderItemsCreateOrUpdateType;
+                        updatedItems.Add(updateChg.Item);
                         break;
                     case ItemsChoiceType2.Delete:
                         if (deletedItems == null)
@@ -151,8 +151,8 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
             {
                 if (message.ResponseCode == ResponseCodeType.NoError)
                 {
-                    ItemType o = message.Items.Items[0];
-                    ret.Add(o.ItemId.Id, o);
+                    ItemType item = message.Items.Items[0];
+                    ret.Add(item.ItemId.Id, item);
                 }
 
             }
