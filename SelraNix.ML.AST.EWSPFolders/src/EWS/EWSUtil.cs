@@ -179,9 +179,6 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
             ConstantValueType typeConstantValue = new ConstantValueType();
             typeConstantValue.Value = szFolderName;
 
-            FieldURIOrConstantType theConstant = new FieldURIOrConstantType();
-            theConstant.Item = typeConstantValue;
-
             ContainsExpressionType containsExpression = new ContainsExpressionType();
             containsExpression.Constant = typeConstantValue;
             containsExpression.Item = pathToFolderDisplayName;

@@ -99,10 +99,6 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
 	{
 		public string Value;
 	}
-	public class FieldURIOrConstantType
-	{
-		public object Item;
-	}
 	public abstract class SearchExpressionType
 	{
 	}
