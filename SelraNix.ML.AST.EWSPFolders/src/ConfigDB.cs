@@ -30,7 +30,7 @@ namespace SelraNix.ML.AST.EWSPFolders
 		}
 		public Hashtable antispamSettings()
 		{
-			Hashtable t=new Hashtable();
+			Hashtable settings=new Hashtable();
 
 			OleDbConnection dbConnection = new OleDbConnection(connectionstring);
 			OleDbCommand dbCommand = new OleDbCommand();
@@ -45,8 +45,8 @@ namespace SelraNix.ML.AST.EWSPFolders
 
 				while(mydr.Read())
 				{
-					t.Add("hamfile",mydr.GetString(0));
-					t.Add("spamfile",mydr.GetString(1));
+					settings.Add("hamfile",mydr.GetString(0));
+					settings.Add("spamfile",mydr.GetString(1));
 				}
 			}
 			finally
@@ -57,7 +57,7 @@ namespace SelraNix.ML.AST.EWSPFolders
 				dbConnection.Dispose();
 			}
 			
-			return t;
+			return settings;
 		}
 	}
 }

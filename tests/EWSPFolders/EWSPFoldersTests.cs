@@ -67,9 +67,9 @@ namespace Tests.EWSPFolders
 		[Fact]
 		public void AntispamSettingsAnswersTokenFiles()
 		{
-			Hashtable t = new ConfigDB(NewDatabase(true, 4)).antispamSettings();
-			Assert.Equal("ham.tok", t["hamfile"]);
-			Assert.Equal("spam.tok", t["spamfile"]);
+			Hashtable settings = new ConfigDB(NewDatabase(true, 4)).antispamSettings();
+			Assert.Equal("ham.tok", settings["hamfile"]);
+			Assert.Equal("spam.tok", settings["spamfile"]);
 		}
 	}
 
