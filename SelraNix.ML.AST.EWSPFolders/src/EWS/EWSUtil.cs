@@ -199,8 +199,7 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
 
 
             FindFolderResponseType response = esb.FindFolder(findFolderType);
-            ResponseMessageType[] rmta = response.ResponseMessages.Items;
-            ResponseMessageType rmt = rmta[0];
+            ResponseMessageType rmt = response.ResponseMessages.Items[0];
 
 
             if (rmt.ResponseClass == ResponseClassType.Success)
