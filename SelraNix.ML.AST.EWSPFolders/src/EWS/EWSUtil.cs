@@ -12,8 +12,8 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
         public static ExchangeServiceBinding  GetExchangeServerBinding(string exchangePath,    string user, string password, string domain)
         {
             ExchangeServiceBinding exBinding = new ExchangeServiceBinding();
-            string ebp = System.Configuration.ConfigurationManager.AppSettings["EWSBypassProxy"];
-            if (ebp == null || (!ebp.Equals("false")))
+            string bypassProxy = System.Configuration.ConfigurationManager.AppSettings["EWSBypassProxy"];
+            if (bypassProxy == null || (!bypassProxy.Equals("false")))
             {
                 exBinding.Proxy = new WebProxy();
             }
@@ -70,8 +70,8 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
                         {
                             updatedItems = new List<ItemType>();
                         }
-                        SyncFolderItemsCreateOrUpdateType uptChg = responseMessage.Changes.Items[i] as SyncFolderItemsCreateOrUpdateType;
-                        updatedItems.Add(uptChg.Item);
+                        SyncFolderItemsCreateOrUpdateType updateChg = responseMessage.Changes.Items[i] as SyncFolderItemsCreateOrUpdateType;
+                        updatedItems.Add(updateChg.Item);
                         break;
                     case ItemsChoiceType2.Delete:
                         if (deletedItems == null)
@@ -103,29 +103,29 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
 
             // Property Tag defines which property we want to retrieve
             // Property type defines data type of return value
-            PathToExtendedFieldType bound = new PathToExtendedFieldType();
-            bound.PropertyTag = "0x0E69";
-            bound.PropertyType = MapiPropertyTypeType.Boolean;
+            PathToExtendedFieldType read = new PathToExtendedFieldType();
+            read.PropertyTag = "0x0E69";
+            read.PropertyType = MapiPropertyTypeType.Boolean;
 
-            PathToExtendedFieldType message_class = new PathToExtendedFieldType();
-            message_class.PropertyTag = "0x65E0";
-            message_class.PropertyType = MapiPropertyTypeType.Binary;
+            PathToExtendedFieldType sourceKey = new PathToExtendedFieldType();
+            sourceKey.PropertyTag = "0x65E0";
+            sourceKey.PropertyType = MapiPropertyTypeType.Binary;
 
-            PathToExtendedFieldType por_subject = new PathToExtendedFieldType();
-            por_subject.PropertyTag = "0x1035";
-            por_subject.PropertyType = MapiPropertyTypeType.String;
+            PathToExtendedFieldType messageId = new PathToExtendedFieldType();
+            messageId.PropertyTag = "0x1035";
+            messageId.PropertyType = MapiPropertyTypeType.String;
 
             PathToExtendedFieldType fromEmail = new PathToExtendedFieldType();
             fromEmail.PropertyTag = "0x0C1F";
             fromEmail.PropertyType = MapiPropertyTypeType.String;
 
             // PidTagMessageClass 
-            PathToExtendedFieldType m_class = new PathToExtendedFieldType();
-            m_class.PropertyTag = "0x001A";
-            m_class.PropertyType = MapiPropertyTypeType.String;
+            PathToExtendedFieldType messageClass = new PathToExtendedFieldType();
+            messageClass.PropertyTag = "0x001A";
+            messageClass.PropertyType = MapiPropertyTypeType.String;
 
 
-            BasePathToElementType[] getPaths = new BasePathToElementType[] { por_subject, message_class, fromEmail, bound, headers, internalDate, m_class };
+            BasePathToElementType[] getPaths = new BasePathToElementType[] { messageId, sourceKey, fromEmail, read, headers, internalDate, messageClass };
             requestGetItems.ItemShape.AdditionalProperties = getPaths;
 
             // Identify items that we want to retrieve columns for
@@ -151,8 +151,8 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
             {
                 if (message.ResponseCode == ResponseCodeType.NoError)
                 {
-                    ItemType o = message.Items.Items[0];
-                    ret.Add(o.ItemId.Id, o);
+                    ItemType item = message.Items.Items[0];
+                    ret.Add(item.ItemId.Id, item);
                 }
 
             }
@@ -179,9 +179,6 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
             ConstantValueType typeConstantValue = new ConstantValueType();
             typeConstantValue.Value = szFolderName;
 
-            FieldURIOrConstantType theConstant = new FieldURIOrConstantType();
-            theConstant.Item = typeConstantValue;
-
             ContainsExpressionType containsExpression = new ContainsExpressionType();
             containsExpression.Constant = typeConstantValue;
             containsExpression.Item = pathToFolderDisplayName;
@@ -202,8 +199,7 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
 
 
             FindFolderResponseType response = esb.FindFolder(findFolderType);
-            ResponseMessageType[] rmta = response.ResponseMessages.Items;
-            ResponseMessageType rmt = rmta[0];
+            ResponseMessageType rmt = response.ResponseMessages.Items[0];
 
 
             if (rmt.ResponseClass == ResponseClassType.Success)
@@ -252,10 +248,10 @@ namespace SelraNix.ML.AST.EWSPFolders.EWS
 
             GetFolderResponseType response = esb.GetFolder(getFolderType);
 
-            FolderInfoResponseMessageType ffrmt = (FolderInfoResponseMessageType)response.ResponseMessages.Items[0];
-            if (ffrmt.ResponseClass == ResponseClassType.Success)
+            FolderInfoResponseMessageType responseMessage = (FolderInfoResponseMessageType)response.ResponseMessages.Items[0];
+            if (responseMessage.ResponseClass == ResponseClassType.Success)
             {
-                return ((FolderInfoResponseMessageType)response.ResponseMessages.Items[0]).Folders[0].FolderId.Id;
+                return responseMessage.Folders[0].FolderId.Id;
             }
             else
             {
