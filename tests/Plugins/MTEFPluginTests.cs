@@ -20,7 +20,7 @@ namespace Tests.Plugins
 		private static AppDomain NewDomain(string ewsUrl, out string dir)
 		{
 			dir = Path.Combine(Path.GetTempPath(), "qas-" + Guid.NewGuid().ToString("N"));
-			string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "002_SelraNixMLQASPlugins", "example", "data");
+			string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "SelraNix.ML.QAS.Plugins", "example", "data");
 			foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 			{
 				string target = dir + file.Substring(data.Length);
