@@ -61,15 +61,15 @@ namespace SelraNix.ML.QAS.Plugins
   
 
                  // Determine where to create folder
-				 TargetFolderIdType inboxFolder = new TargetFolderIdType();
-				 inboxFolder.Item = targetFolderId;
+				 TargetFolderIdType parentFolder = new TargetFolderIdType();
+				 parentFolder.Item = targetFolderId;
  
 
                  // Create the CreateFolder request
                  //
                  CreateFolderType request = new CreateFolderType();
                  request.Folders = new FolderType[] { folder };
-                 request.ParentFolderId = inboxFolder;
+                 request.ParentFolderId = parentFolder;
 
 
                  // Call the EWS Web service
@@ -130,21 +130,21 @@ namespace SelraNix.ML.QAS.Plugins
                 SelraNix.ML.QAS.Plugins.webref.MimeContentType mcontent = new SelraNix.ML.QAS.Plugins.webref.MimeContentType();
                 //Convert the Mime Content into Base64 as they're expecting it 
                 mcontent.Value = Convert.ToBase64String(inbuf);
-                SelraNix.ML.QAS.Plugins.webref.ExtendedPropertyType ReadOnlyMsg = new SelraNix.ML.QAS.Plugins.webref.ExtendedPropertyType();
+                SelraNix.ML.QAS.Plugins.webref.ExtendedPropertyType messageFlags = new SelraNix.ML.QAS.Plugins.webref.ExtendedPropertyType();
                 SelraNix.ML.QAS.Plugins.webref.PathToExtendedFieldType PathToExtended = new SelraNix.ML.QAS.Plugins.webref.PathToExtendedFieldType();
 
                 PathToExtended.PropertyTag = "0x0E07";
                 PathToExtended.PropertyType = SelraNix.ML.QAS.Plugins.webref.MapiPropertyTypeType.Integer;
-                ReadOnlyMsg.ExtendedFieldURI = PathToExtended;
+                messageFlags.ExtendedFieldURI = PathToExtended;
 
-                ReadOnlyMsg.Item = "1";
+                messageFlags.Item = "1";
 
                 message.MimeContent = mcontent;
                 message.ItemClass = "IPM.Note";
                 message.IsRead = false;
                 message.IsReadSpecified = true;
                 message.ExtendedProperty = new SelraNix.ML.QAS.Plugins.webref.ExtendedPropertyType[1];
-                message.ExtendedProperty[0] = ReadOnlyMsg;
+                message.ExtendedProperty[0] = messageFlags;
 
                 ci.Items.Items = new SelraNix.ML.QAS.Plugins.webref.ItemType[1];
                 ci.Items.Items[0] = message;
