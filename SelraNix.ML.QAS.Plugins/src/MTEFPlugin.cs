@@ -251,7 +251,7 @@ namespace SelraNix.ML.QAS.Plugins
                 WSCreateHelper createHelper;
                 string sRecipientsFailed = "";
                 
-                // Decode the recipients X500 or LeagcyExchAddr if needed
+                // Decode the recipients X500 or LegacyExchAddr if needed
                 //
                 string sMailbox;
                 ADHelper    adHelper = new ADHelper();
@@ -312,12 +312,12 @@ namespace SelraNix.ML.QAS.Plugins
                 if (sRecipientsFailed.Length > 0)
                 {
                     //*** Remove extra semi-colon
-                    char[] cSC = ";".ToCharArray();
-                    sRecipientsFailed = sRecipientsFailed.TrimEnd(cSC);
+                    char[] semicolon = ";".ToCharArray();
+                    sRecipientsFailed = sRecipientsFailed.TrimEnd(semicolon);
 
                     Trace.WriteLine("List of failed recipients: " + sRecipientsFailed, CATEGORY);
 
-                    item.Properties[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = sRecipientsFailed.Split(cSC);
+                    item.Properties[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = sRecipientsFailed.Split(semicolon);
 
 
                     return false;
