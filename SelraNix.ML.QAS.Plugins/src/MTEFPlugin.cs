@@ -184,7 +184,7 @@ namespace SelraNix.ML.QAS.Plugins
 
 
 
-                    string sEWSVersion = Convert.ToString(ConfigurationManager.AppSettings["MTEFWSExchangeVersionType"]);
+                    string sEWSVersion = ConfigurationManager.AppSettings["MTEFWSExchangeVersionType"];
                     if ("exchange2010".Equals(sEWSVersion, StringComparison.CurrentCultureIgnoreCase))
                         mtef.ExchangeVersion = ExchangeVersionType.Exchange2010;
                     else
@@ -199,7 +199,7 @@ namespace SelraNix.ML.QAS.Plugins
 
                     mtef.AllowSelfSignedCertificates = Convert.ToBoolean(ConfigurationManager.AppSettings["MTEFAllowSelfSignedCertificates"]);
 
-                    mtef.EWSUrl = Convert.ToString(ConfigurationManager.AppSettings["MTEFExchangeWebServicesUrl"]);
+                    mtef.EWSUrl = ConfigurationManager.AppSettings["MTEFExchangeWebServicesUrl"];
                     Trace.WriteLine("EWS url: " + mtef.EWSUrl, CATEGORY);
 
 

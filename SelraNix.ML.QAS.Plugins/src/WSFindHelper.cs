@@ -102,7 +102,7 @@ namespace SelraNix.ML.QAS.Plugins {
 		}
 
 		public FolderIdType FindSubfolderFromFolder(string sSubFolderName, DistinguishedFolderIdNameType dfint) {
-			ConsoleTrace(String.Format("Searching for <{0}> subfolder in <{1}> folder...", sSubFolderName, dfint.ToString()));
+			ConsoleTrace(String.Format("Searching for <{0}> subfolder in <{1}> folder...", sSubFolderName, dfint));
 			DistinguishedFolderIdType dfid = new DistinguishedFolderIdType();
 			dfid.Id = dfint;
 			BaseFolderIdType[] ids = new BaseFolderIdType[] { dfid };
