@@ -184,7 +184,7 @@ namespace SelraNix.ML.QAS.Plugins
 
 
 
-                    string sEWSVersion = Convert.ToString(ConfigurationManager.AppSettings["MTEFWSExchangeVersionType"]);
+                    string sEWSVersion = ConfigurationManager.AppSettings["MTEFWSExchangeVersionType"];
                     if ("exchange2010".Equals(sEWSVersion, StringComparison.CurrentCultureIgnoreCase))
                         mtef.ExchangeVersion = ExchangeVersionType.Exchange2010;
                     else
@@ -199,7 +199,7 @@ namespace SelraNix.ML.QAS.Plugins
 
                     mtef.AllowSelfSignedCertificates = Convert.ToBoolean(ConfigurationManager.AppSettings["MTEFAllowSelfSignedCertificates"]);
 
-                    mtef.EWSUrl = Convert.ToString(ConfigurationManager.AppSettings["MTEFExchangeWebServicesUrl"]);
+                    mtef.EWSUrl = ConfigurationManager.AppSettings["MTEFExchangeWebServicesUrl"];
                     Trace.WriteLine("EWS url: " + mtef.EWSUrl, CATEGORY);
 
 
@@ -251,7 +251,7 @@ namespace SelraNix.ML.QAS.Plugins
                 WSCreateHelper createHelper;
                 string sRecipientsFailed = "";
                 
-                // Decode the recipients X500 or LeagcyExchAddr if needed
+                // Decode the recipients X500 or LegacyExchAddr if needed
                 //
                 string sMailbox;
                 ADHelper    adHelper = new ADHelper();
@@ -312,12 +312,12 @@ namespace SelraNix.ML.QAS.Plugins
                 if (sRecipientsFailed.Length > 0)
                 {
                     //*** Remove extra semi-colon
-                    char[] cSC = ";".ToCharArray();
-                    sRecipientsFailed = sRecipientsFailed.TrimEnd(cSC);
+                    char[] semicolon = ";".ToCharArray();
+                    sRecipientsFailed = sRecipientsFailed.TrimEnd(semicolon);
 
                     Trace.WriteLine("List of failed recipients: " + sRecipientsFailed, CATEGORY);
 
-                    item.Properties[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = sRecipientsFailed.Split(cSC);
+                    item.Properties[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = sRecipientsFailed.Split(semicolon);
 
 
                     return false;
