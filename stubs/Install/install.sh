@@ -10,7 +10,7 @@
 # ROOT/registry        Mono's registry (MONO_REGISTRY_PATH); MEC_REGISTRY sets another folder
 # Settings: MEC_AD_MODE=local|remote|landetro (default remote), MEC_UI_MODE=iis|local (default iis),
 #           MEC_MODEXCH (default 5 = Exchange 2013), MEC_WEB_HOST (default localhost),
-#           MEC_PORTS="backend attendant avupdater" (default: the ports of 003_MECSwitchBoard/data/RemotingPorts.xml).
+#           MEC_PORTS="backend attendant avupdater" (default: the ports of MECSwitchBoard/data/RemotingPorts.xml).
 # Build first (dotnet build AddOn.sln).
 set -e
 BOOT=0
@@ -25,7 +25,7 @@ AD_MODE=${MEC_AD_MODE:-remote}
 UI_MODE=${MEC_UI_MODE:-iis}
 MODEXCH=${MEC_MODEXCH:-5}
 WEB=${MEC_WEB_HOST:-localhost}
-DATA=$REPO/003_MECSwitchBoard/data
+DATA=$REPO/MECSwitchBoard/data
 port() { awk -v s="$1" '/<PORT>/{gsub(/[^0-9]/,"");p=$0} $0 ~ "<SERVICE>"s"<"{print p}' "$2/RemotingPorts.xml"; }
 
 # Service table: name, display name, start type, runtime copy (named after the process), program, dependents.
