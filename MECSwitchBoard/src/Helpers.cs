@@ -397,23 +397,23 @@ namespace MECSwitchBoard
             string val = string.Empty;
             try
             {
-                using (RegistryKey x64baseKey = 
+                using (RegistryKey baseKey32 = 
                 RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 { 
                     if (string.IsNullOrEmpty(rSubKey) == false)
                     {
                         rKey = rKey + "\\" + rSubKey ;
                     }
-                    using (RegistryKey subKey = x64baseKey.OpenSubKey(rKey))
+                    using (RegistryKey subKey = baseKey32.OpenSubKey(rKey))
                     {
                         if(subKey == null)
                         {
                             Trace.WriteLine("Warning: Registry key on the 32 Bit Hive NOT found",CATEGORY);
 
-                            using (RegistryKey x32baseKey = 
+                            using (RegistryKey baseKey64 = 
                             RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                             {
-                                using (RegistryKey subKey64 = x32baseKey.OpenSubKey(rKey))
+                                using (RegistryKey subKey64 = baseKey64.OpenSubKey(rKey))
                                 {
                                     if(subKey64 == null)
                                     {
@@ -449,14 +449,14 @@ namespace MECSwitchBoard
         {
             try
             {
-                using (RegistryKey x64baseKey =
+                using (RegistryKey baseKey32 =
                 RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 {
                     if (string.IsNullOrEmpty(rSubKey) == false)
                     {
                         rKey = rKey + "\\" + rSubKey;
                     }
-                    using (RegistryKey subKey = x64baseKey.CreateSubKey(rKey))
+                    using (RegistryKey subKey = baseKey32.CreateSubKey(rKey))
                     {
                         subKey.SetValue(rValueName, rValue, rValueKind);
                     }
@@ -541,12 +541,12 @@ namespace MECSwitchBoard
                 XmlNode oldNode = xmlDoc.SelectSingleNode(string.Format("appSettings/add[@key='{0}']", sKey));
 
                 XmlNode configNode = xmlDoc.CreateNode(XmlNodeType.Element, "add", "");
-                XmlAttribute attribute = xmlDoc.CreateAttribute("key");
-                attribute.Value = sKey;
-                XmlAttribute attribute2 = xmlDoc.CreateAttribute("value");
-                attribute2.Value = sNewValue;
-                configNode.Attributes.Append(attribute);
-                configNode.Attributes.Append(attribute2);
+                XmlAttribute keyAttribute = xmlDoc.CreateAttribute("key");
+                keyAttribute.Value = sKey;
+                XmlAttribute valueAttribute = xmlDoc.CreateAttribute("value");
+                valueAttribute.Value = sNewValue;
+                configNode.Attributes.Append(keyAttribute);
+                configNode.Attributes.Append(valueAttribute);
 
                 if (oldNode == null)
                     appSettingsNode.AppendChild(configNode);
@@ -607,17 +607,17 @@ namespace MECSwitchBoard
             IniFile smtpBindingIni = new IniFile(filePath);
             string[] sectionNames = smtpBindingIni.GetSectionNames();
             string bindingGUID = string.Empty;
-            string evntGUID = string.Empty;
+            string eventGUID = string.Empty;
             string bindIISPath = string.Empty;
 
             if (sectionNames.Length != 0)
             {
-                for (int wbt = 0; wbt < sectionNames.Length; wbt++)
+                for (int i = 0; i < sectionNames.Length; i++)
                 {
-                    bindingGUID = smtpBindingIni.Read(sectionNames[wbt], "BindingGUID");
-                    evntGUID = smtpBindingIni.Read(sectionNames[wbt], "EventGUID");
+                    bindingGUID = smtpBindingIni.Read(sectionNames[i], "BindingGUID");
+                    eventGUID = smtpBindingIni.Read(sectionNames[i], "EventGUID");
                     string smtpBindIISPath = string.Format(@"IIS://localhost/SmtpSvc/1/EventManager/EventTypes/{0}/bindings/{1}",
-                                                              evntGUID, bindingGUID);
+                                                              eventGUID, bindingGUID);
                     Trace.WriteLine(string.Format("Checking SMTP Binding: {0}", smtpBindIISPath), CATEGORY);
 
                     try
@@ -856,15 +856,15 @@ namespace MECSwitchBoard
                 }
                 else
                 {
-                    using (RegistryKey x64baseKey =
+                    using (RegistryKey baseKey32 =
                     RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                     {                
-                        using (RegistryKey subKey = x64baseKey.OpenSubKey(useKey))
+                        using (RegistryKey subKey = baseKey32.OpenSubKey(useKey))
                         {
                             if (subKey == null )
                             {
                                 Trace.WriteLine("ERROR: Cannot obtain registry entry " + useKey, CATEGORY);
-                                x64baseKey.Close();
+                                baseKey32.Close();
                                 blnRetVal = false;
                             }
                         }
@@ -940,8 +940,8 @@ namespace MECSwitchBoard
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(productConfigFile);
-                XmlNode TestDirNode = xmlDoc.SelectSingleNode(string.Format("appSettings/add[@key='{0}']", sKey));
-                string val = TestDirNode.Attributes["value"].Value;
+                XmlNode keyNode = xmlDoc.SelectSingleNode(string.Format("appSettings/add[@key='{0}']", sKey));
+                string val = keyNode.Attributes["value"].Value;
                 Trace.WriteLine(string.Format("Reading <add key={0} value={1}> from product.config", sKey, val), CATEGORY);
                 return val;
             }
@@ -1220,9 +1220,9 @@ namespace MECSwitchBoard
         internal bool GetAppConfigFiles(string sFolder, string sFileTypes, out string[] saFiles)
         {
             try { 
-            DirectoryInfo TestDir = new DirectoryInfo(sFolder);
+            DirectoryInfo folder = new DirectoryInfo(sFolder);
 
-            FileInfo[] fileInfos = TestDir.GetFiles(sFileTypes);
+            FileInfo[] fileInfos = folder.GetFiles(sFileTypes);
 
             if (fileInfos.Length != 0)
             {
@@ -1294,10 +1294,10 @@ namespace MECSwitchBoard
                         case XmlNodeType.Element: //needs enabling/disabling
                             if (traceNode.OuterXml.Trim().StartsWith("<add") == true && bEnableTracing == false) //Only disables
                             {
-                                XmlNode oEmelementvalue2 = xmlDoc.CreateNode(XmlNodeType.Comment, "add", "");
-                                oEmelementvalue2.Value = traceNode.OuterXml;
+                                XmlNode commentNode = xmlDoc.CreateNode(XmlNodeType.Comment, "add", "");
+                                commentNode.Value = traceNode.OuterXml;
                                 traceListNodes[0].RemoveChild(traceNode);
-                                traceListNodes[0].AppendChild(oEmelementvalue2);
+                                traceListNodes[0].AppendChild(commentNode);
                             }
                             break;
                         case XmlNodeType.Comment: //needs enabling
@@ -1308,9 +1308,9 @@ namespace MECSwitchBoard
                                     XmlDocument xmlDocE = new XmlDocument();
                                     xmlDocE.XmlResolver = null;
                                     xmlDocE.LoadXml(traceNode.Value.Trim());
-                                    XmlNode oEmelementvalue = xmlDocE.ChildNodes[0];
+                                    XmlNode addNode = xmlDocE.ChildNodes[0];
                                     traceListNodes[0].RemoveChild(traceNode);
-                                    traceListNodes[0].AppendChild(xmlDoc.ImportNode(oEmelementvalue, true));
+                                    traceListNodes[0].AppendChild(xmlDoc.ImportNode(addNode, true));
                                 }
                             }
                             break;
