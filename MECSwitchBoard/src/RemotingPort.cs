@@ -37,12 +37,12 @@ namespace MECSwitchBoard
         {
             get
             {
-                return mecSvcName;
+                return mecFriendlySvcName;
             }
 
             set
             {
-                mecSvcName = value;
+                mecFriendlySvcName = value;
             }
         }
 
@@ -51,12 +51,12 @@ namespace MECSwitchBoard
         {
             get
             {
-                return mecFriendlySvcName;
+                return mecSvcName;
             }
 
             set
             {
-                mecFriendlySvcName = value;
+                mecSvcName = value;
             }
         }
 

@@ -6,20 +6,20 @@ namespace MECSwitchBoard
     [Serializable]
     public class Services
     {
-        private String[] mecSeverices;               // Services
-        private String[] mecManagedSeverices;        // Managed Services
+        private String[] mecServices;                // Services
+        private String[] mecManagedServices;         // Managed Services
         private String[] exchServices;               // Dependant Exchange Services
 
         public String[] MECServices
         {
             get
             {
-                return mecSeverices;
+                return mecServices;
             }
 
             set
             {
-                mecSeverices = value;
+                mecServices = value;
             }
         }
 
@@ -27,12 +27,12 @@ namespace MECSwitchBoard
         {
             get
             {
-                return mecManagedSeverices;
+                return mecManagedServices;
             }
 
             set
             {
-                mecManagedSeverices = value;
+                mecManagedServices = value;
             }
         }
 
