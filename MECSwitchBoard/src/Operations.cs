@@ -1165,29 +1165,29 @@ namespace MECSwitchBoard
                 {
                     RemotingPort remotingPort = new RemotingPort();
                     //url port switch rule
-                    remotingPort.Switch(mecConfigFiles[i], "//system.runtime.remoting/application/client/wellknown[@url]", "url",
+                    remotingPort.Switch(mecConfigFiles[i], RemotingPortXPathQuery.WELLKNOWN_URL, RemotingPortXPathAttributes.URL,
                         currentPort, targetPort, false);
 
                     //url port switch rule
-                    remotingPort.Switch(mecConfigFiles[i], "//system.runtime.remoting/application/client[@url]", "url",
+                    remotingPort.Switch(mecConfigFiles[i], RemotingPortXPathQuery.CLIENT_URL, RemotingPortXPathAttributes.URL,
                         currentPort, targetPort, false);
 
 
                     //channel port switch
-                    remotingPort.Switch(mecConfigFiles[i], "//system.runtime.remoting/application/channels/channel[@port]", "port",
+                    remotingPort.Switch(mecConfigFiles[i], RemotingPortXPathQuery.CHANNEL_PORT, RemotingPortXPathAttributes.PORT,
                         currentPort, targetPort, false);
 
                     // more channels - in ESEC.config
-                    remotingPort.Switch(mecConfigFiles[i], "//system.runtime.remoting/application/client/channels/channel[@port]", "port",
+                    remotingPort.Switch(mecConfigFiles[i], RemotingPortXPathQuery.CLIENT_CHANNEL_PORT, RemotingPortXPathAttributes.PORT,
                         currentPort, targetPort, false);
 
 
                     //MEC.Services.config
-                    remotingPort.Switch(mecConfigFiles[i], "xns:RemotingClientSettings/xns:Component/xns:URL", "url",
+                    remotingPort.Switch(mecConfigFiles[i], RemotingPortXPathQuery.COMPONENT_URL, RemotingPortXPathAttributes.URL,
                         currentPort, targetPort, true);
 
                     //appSettings for asp.net/cassini
-                    remotingPort.Switch(mecConfigFiles[i], "//appSettings/add[@value]", "value",
+                    remotingPort.Switch(mecConfigFiles[i], RemotingPortXPathQuery.KEY_URL, RemotingPortXPathAttributes.VALUE,
                         currentPort, targetPort, false);
                 }
             }
