@@ -40,7 +40,7 @@ namespace MECSwitchBoard
         private delegate void UIDelegatePicBox(PictureBox picBox, Image image);
         private delegate void UIDelegateHideControl(Control control, bool visible);
         private delegate void UIDelegateEnableControl(Control control, bool flag);
-        private delegate void UIDelegateControlColor(Control control, Color flag);
+        private delegate void UIDelegateControlColor(Control control, Color color);
         private delegate void UIDelegateTabCtrl(TabControl tabCtrl, bool state);
         // delegates for updating the UI
         private UIDelegateTextBox uiDelegateTxtBox = null;
@@ -53,7 +53,7 @@ namespace MECSwitchBoard
         private UIDelegateControlColor uiDelegateControlColor = null;
 
         private Thread deferredWorkThread = null;
-        private ManualResetEvent rpCheckCompeted;
+        private ManualResetEvent rpCheckCompleted;
         private bool rpCheckSuccess = false;
 
         private MSExchangeInstalled exchangeInstalled = MSExchangeInstalled.Error;
@@ -72,7 +72,7 @@ namespace MECSwitchBoard
             this.uiDelegateEnableControl = new UIDelegateEnableControl(UIenableControl);
             this.uiDelegateControlColor = new UIDelegateControlColor(UIupdateControlColor);
 
-            rpCheckCompeted = new ManualResetEvent(false);
+            rpCheckCompleted = new ManualResetEvent(false);
         }
 
         internal bool Load()
@@ -682,10 +682,10 @@ namespace MECSwitchBoard
         private void AgentCheck()
         {
             PSCall ps = new PSCall(hlp.ExchangeInstalled);
-            bool remotingEnabled = ps.CheckAgents();
-            rpCheckCompeted.WaitOne();
+            bool agentsEnabled = ps.CheckAgents();
+            rpCheckCompleted.WaitOne();
 
-            if (remotingEnabled)
+            if (agentsEnabled)
             {
                 InvokeForUI(uiDelegatePicBox, caller.picBoxProductProc, Resources.Green);
                 InvokeForUI(uiDelegateEnableControl, caller.btnEnableProductProc, false);
@@ -736,18 +736,18 @@ namespace MECSwitchBoard
                 System.Collections.ArrayList iisSiteNames = new System.Collections.ArrayList();
                 List<string> iisSiteList = new List<string>();
 
-                int temp = 0;
+                int selectedIndex = 0;
                 for (int i = 0; i < allSites.Count; i++)
                 {
-                    string[] sites = (string[])allSites[i];
-                    int siteNum = int.Parse(sites[0]);
+                    string[] site = (string[])allSites[i];
+                    int siteNum = int.Parse(site[0]);
                     if (siteNum == uiSettings.WebSiteNumLoad)
                     {
-                        temp = i;
-                        uiSettings.WebAddressIISLoad = sites[2];
+                        selectedIndex = i;
+                        uiSettings.WebAddressIISLoad = site[2];
                     }
                     iisSiteNames.Add(siteNum);
-                    iisSiteList.Add(sites[1] + " (" + sites[2] + ")");
+                    iisSiteList.Add(site[1] + " (" + site[2] + ")");
                 }
 
                 UIDelegateComboBox uiDelCmbBox = new UIDelegateComboBox(UIupdateComboBox);
@@ -755,7 +755,7 @@ namespace MECSwitchBoard
                 UIDelegateComboBoxTag uiDelCmbBoxTg = new UIDelegateComboBoxTag(UIupdateComboBoxTag);
                 InvokeForUI(uiDelCmbBoxTg, caller.cmbWebsites, iisSiteNames);
                 UIDelegateCombo uiDelCmb = new UIDelegateCombo(UIupdateComboBoxIndex);
-                InvokeForUI(uiDelCmb, temp);
+                InvokeForUI(uiDelCmb, selectedIndex);
 
                 return true;
             }
@@ -803,9 +803,9 @@ namespace MECSwitchBoard
             if (!caller.RemotingPortSwitchMode)
             {
 
-                opt.EnableDebugLogging = caller.chkEnableDebug.Checked ? true : false;
-                opt.KeepEmailCopy = caller.chkKeepCopy.Checked ? true : false;
-                opt.FailedMailsNotify = caller.chkFMNotify.Checked ? true : false;
+                opt.EnableDebugLogging = caller.chkEnableDebug.Checked;
+                opt.KeepEmailCopy = caller.chkKeepCopy.Checked;
+                opt.FailedMailsNotify = caller.chkFMNotify.Checked;
 
                 if (caller.radioBtnCassini.Checked)
                 {
@@ -960,7 +960,7 @@ namespace MECSwitchBoard
         {
             bool state = false;
 
-            state = caller.radioBtnIIS.Checked ? true : false;
+            state = caller.radioBtnIIS.Checked;
             InvokeForUI(uiDelegateEnableControl, caller.groupBxIISConfig, state);
         }
 
@@ -996,10 +996,10 @@ namespace MECSwitchBoard
             {
                 InvokeForUI(uiDelegateEnableControl, caller.btnApply, true);
 
-                string Address = caller.cmbWebsites.Text.Substring(caller.cmbWebsites.Text.LastIndexOf("(") + 1, (caller.cmbWebsites.Text.LastIndexOf(")") - caller.cmbWebsites.Text.LastIndexOf("(") - 1)) + "/" + caller.txtBxVirtualDir.Text;
+                string address = caller.cmbWebsites.Text.Substring(caller.cmbWebsites.Text.LastIndexOf("(") + 1, (caller.cmbWebsites.Text.LastIndexOf(")") - caller.cmbWebsites.Text.LastIndexOf("(") - 1)) + "/" + caller.txtBxVirtualDir.Text;
 
                 UIDelegateTextBox uiDelTxtBx = new UIDelegateTextBox(UIupdateTextBox);
-                InvokeForUI(uiDelTxtBx, caller.txtBxIISAddress, Address);
+                InvokeForUI(uiDelTxtBx, caller.txtBxIISAddress, address);
             }
             catch (Exception ex)
             {
@@ -1179,7 +1179,7 @@ namespace MECSwitchBoard
                 InvokeForUI(uiDelegateEnableControl, caller.groupBxIISConfig, false);
             }
             this.rpCheckSuccess = state;
-            this.rpCheckCompeted.Set();
+            this.rpCheckCompleted.Set();
         }
 
         internal void InvokeUpdateLabel(Label label, string labelText)
