@@ -759,12 +759,12 @@ namespace MECSwitchBoard
 
                         ConfigurationService ewsConfigService = hlp.GetAntiMalwareConfigSrv();
                         IRule ewsConfig = ewsConfigService.Read("Rule://ews/default");
-                        Int32 IsEWSInformationStoreScanningEnabled = Convert.ToInt32(ewsConfig.GetValue("ENABLED"));
+                        Int32 ewsStoreScanningEnabled = Convert.ToInt32(ewsConfig.GetValue("ENABLED"));
                         ewsConfig.Close();
                         ewsConfigService.UnInit();
-                        bool EWSEnabled = (IsEWSInformationStoreScanningEnabled == 1 ? true : false);
-                        Trace.WriteLine(String.Format("EWS Information Store scanning is enabled: {0}", EWSEnabled), CATEGORY);
-                        if (!hlp.WriteVSAPIRegistryEntry(!EWSEnabled))
+                        bool ewsEnabled = (ewsStoreScanningEnabled == 1);
+                        Trace.WriteLine(String.Format("EWS Information Store scanning is enabled: {0}", ewsEnabled), CATEGORY);
+                        if (!hlp.WriteVSAPIRegistryEntry(!ewsEnabled))
                         {
                             result = true;
                         }
@@ -869,7 +869,7 @@ namespace MECSwitchBoard
                     bool wwwKeyDebugSetting = false;
                     bool smtpWebHookKeyDebugSetting = false; 
                     int debugEnableMode = 0;
-                    if ((bool)opt.EnableDebugLogging)
+                    if (opt.EnableDebugLogging)
                         debugEnableMode = 1;
 
                     // in ME root
@@ -942,7 +942,7 @@ namespace MECSwitchBoard
         {
             try
             {
-                bool IsSuccessful = false;
+                bool hasErrors = false;
                 this.OpProgress();
                 int keepEmailCopyMode = 0;
                 if (opt.KeepEmailCopy)
@@ -964,7 +964,7 @@ namespace MECSwitchBoard
                     {
                         this.OpMessage(MECSwitchBoard.Properties.Resources.MSG_KeepCopy_Error);
                         this.ManageError(opMessage);
-                        IsSuccessful = true;
+                        hasErrors = true;
                     }
                 }
                 else
@@ -974,7 +974,7 @@ namespace MECSwitchBoard
                     {
                         this.OpMessage(MECSwitchBoard.Properties.Resources.MSG_KeepCopy_Error);
                         this.ManageError(opMessage);
-                        IsSuccessful = true;
+                        hasErrors = true;
                     }
                 }
             }
@@ -1047,7 +1047,7 @@ namespace MECSwitchBoard
                         
                         //always clean up Read-only
                         FileAttributes attributes = File.GetAttributes(fileBackup);
-                        if (((FileAttributes)attributes).HasFlag(FileAttributes.ReadOnly))
+                        if (attributes.HasFlag(FileAttributes.ReadOnly))
                         {
                             File.SetAttributes(fileBackup, attributes & (~FileAttributes.ReadOnly));
                         }
@@ -1067,7 +1067,7 @@ namespace MECSwitchBoard
 
                 for (int i = 0; i < opt.RemotingPortsLoad.Count; i++)
                 {
-                    if ((int)opt.RemotingPortsLoad[i] != (int)opt.RemotingPorts[i])
+                    if (opt.RemotingPortsLoad[i] != opt.RemotingPorts[i])
                     {
                         configChangeHappened = true;
                         //Assign new Remoting Port
@@ -1125,7 +1125,7 @@ namespace MECSwitchBoard
 
                         for (int i = 0; i < opt.RemotingPortsLoad.Count; i++)
                         {
-                            if ((int)opt.RemotingPortsLoad[i] != (int)opt.RemotingPorts[i])
+                            if (opt.RemotingPortsLoad[i] != opt.RemotingPorts[i])
                             {
                                 //Process Registry Remoting Ports
                                 try
@@ -1257,7 +1257,7 @@ namespace MECSwitchBoard
                 if (opt.MoveMEQuarStore)
                 {
                     //Get ME current location
-                    DirectoryInfo tempDir = new DirectoryInfo(opt.MEQuarStorePathLoad);
+                    DirectoryInfo meQuarCurrentDir = new DirectoryInfo(opt.MEQuarStorePathLoad);
                     Trace.WriteLine(string.Format("Current ME Quarantine Store Location: {0}", opt.MEQuarStorePathLoad), CATEGORY);
 
                     //Create new quar store folder
@@ -1270,13 +1270,13 @@ namespace MECSwitchBoard
                     }
 
                     //Move folder to new location
-                    foreach (string dirPath in Directory.GetDirectories(tempDir.FullName, "*",
+                    foreach (string dirPath in Directory.GetDirectories(meQuarCurrentDir.FullName, "*",
                         SearchOption.AllDirectories))
-                        Directory.CreateDirectory(dirPath.Replace(tempDir.FullName, destinationMEQuarDir.FullName));
+                        Directory.CreateDirectory(dirPath.Replace(meQuarCurrentDir.FullName, destinationMEQuarDir.FullName));
 
-                    foreach (string newPath in Directory.GetFiles(tempDir.FullName, "*.*",
+                    foreach (string newPath in Directory.GetFiles(meQuarCurrentDir.FullName, "*.*",
                         SearchOption.AllDirectories))
-                        File.Copy(newPath, newPath.Replace(tempDir.FullName, destinationMEQuarDir.FullName), true);
+                        File.Copy(newPath, newPath.Replace(meQuarCurrentDir.FullName, destinationMEQuarDir.FullName), true);
 
                 }
                 else
@@ -1656,10 +1656,10 @@ namespace MECSwitchBoard
 
                 //insert new Virtual directory - Worker Logic
                 //Call IIS Virtual Directory Object to create IIS Virtual Directory
-                String virDirNewSrcvs = uiSettings.VirtualDir + "_Services";
+                String virDirNewSrvcs = uiSettings.VirtualDir + "_Services";
                 Trace.WriteLine(String.Format("Creating Services Virtual Directory with WebSiteNum: [{0}] - VirtualDirectory [{1}] - Physical Path [{2}]",
-                    uiSettings.WebSiteNum, virDirNewSrcvs, Path.Combine(hlp.ProductFolder, @"wwwservices")), CATEGORY);
-                if (iisVirDir.CreateVirtualDirectory(uiSettings.WebSiteNum, virDirNewSrcvs, 
+                    uiSettings.WebSiteNum, virDirNewSrvcs, Path.Combine(hlp.ProductFolder, @"wwwservices")), CATEGORY);
+                if (iisVirDir.CreateVirtualDirectory(uiSettings.WebSiteNum, virDirNewSrvcs, 
                     Path.Combine(hlp.ProductFolder, @"wwwservices"), out errMessage))
                 {
                     result = true;
