@@ -153,11 +153,11 @@ namespace MECSwitchBoard
             settings.ToggleFunctionsForRemoting(false);
             // A true return is the success path, which takes the else branch below;
             // Worker_RunWorkerCompleted reads the same method the same way.
-            bool hostClassDeserFail = settings.Load();
+            bool settingsLoaded = settings.Load();
             settings.RegisterEvents();
 
             // The host service can be offline.
-            if (!hostClassDeserFail)
+            if (!settingsLoaded)
             {
                 // Hmm. Something wrong during the service channel open.
                 settings.LoadRemotingPorts();
@@ -415,7 +415,7 @@ namespace MECSwitchBoard
                 bool remotingPortsChanged = false;
                 bool upgradeFromMsecOrMe = false;
                 bool quarantineStoreLocation = false;
-                bool remoteDirSettingsChanEd = false;
+                bool remoteDirSettingsChanged = false;
 
                 // Port changes are checked in every mode. In switch mode all other flags stay
                 // false, so only a port change can lead to a restart.
@@ -428,7 +428,7 @@ namespace MECSwitchBoard
                     settingsChanged = uiSettings.SettingsChanged();
                     upgradeFromMsecOrMe = opt.IsUpgradeFromMSEC_ME;
                     quarantineStoreLocation = opt.QuarStorePathLoadChanged();
-                    remoteDirSettingsChanEd = remoteDir.SettingsChanged();
+                    remoteDirSettingsChanged = remoteDir.SettingsChanged();
 
                     // Any other setting changed?
                     if (opt.EnableDebugLogging != opt.EnableDebugLoggingLoad) { debugLogging = true; }
@@ -471,7 +471,7 @@ namespace MECSwitchBoard
                         continueStartWork = true;
                     }
                 }
-                else if (remoteDirSettingsChanEd)
+                else if (remoteDirSettingsChanged)
                 {
                     // Remote directory changes alone restart the server and MEC groups without
                     // waiting for port release.
@@ -549,24 +549,24 @@ namespace MECSwitchBoard
 
         private void BtnMteSpecifyUserAccount_Click(object sender, EventArgs e)
         {
-            Process msmpProcess = null;
+            Process wizardProcess = null;
             try
             {
-                ProcessStartInfo errorStartingInfo = new ProcessStartInfo();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
                 // The executable is named without a folder, so the system resolves its location
                 // when the process starts.
-                errorStartingInfo.FileName = "e2k7wiz.exe";
-                errorStartingInfo.Arguments = "movetoexch";
+                startInfo.FileName = "e2k7wiz.exe";
+                startInfo.Arguments = "movetoexch";
 
-                msmpProcess = new Process();
+                wizardProcess = new Process();
                 // EnableRaisingEvents must be true for Exited to fire. With no SynchronizingObject
-                // set, MteExisting runs on a thread-pool thread, not the UI thread.
-                msmpProcess.EnableRaisingEvents = true;
-                msmpProcess.Exited += new EventHandler(MteExisting);
-                msmpProcess.StartInfo = errorStartingInfo;
+                // set, MteExited runs on a thread-pool thread, not the UI thread.
+                wizardProcess.EnableRaisingEvents = true;
+                wizardProcess.Exited += new EventHandler(MteExited);
+                wizardProcess.StartInfo = startInfo;
                 // Start does not wait, so this handler returns while the wizard runs; a failure to
                 // start is only traced.
-                msmpProcess.Start();
+                wizardProcess.Start();
             }
             catch (Exception ex)
             {
@@ -579,7 +579,7 @@ namespace MECSwitchBoard
         /// service. The password output is discarded, and only a non-empty username updates the
         /// display through settings.UpdateMTEF.
         /// </summary>
-        private void MteExisting(object sender, EventArgs e)
+        private void MteExited(object sender, EventArgs e)
         {
             try
             {
@@ -748,9 +748,9 @@ namespace MECSwitchBoard
                     // Check if the services have dependents
                     if (sc.DependentServices.Length != 0)
                     {
-                        for (int service = 0; service < sc.DependentServices.Length; service++)
+                        for (int i = 0; i < sc.DependentServices.Length; i++)
                         {
-                            controlServices.Add(sc.DependentServices[service].ServiceName);
+                            controlServices.Add(sc.DependentServices[i].ServiceName);
                         }
                     }
                 }

@@ -88,7 +88,7 @@ namespace Tests.SwitchBoard
                 System.IntPtr handle = form.Handle;
                 form.HelpersProp = hlp;
                 typeof(SwitchBoardForm).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, new Settings(form));
-                typeof(SwitchBoardForm).GetMethod("MteExisting", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+                typeof(SwitchBoardForm).GetMethod("MteExited", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
                 Assert.Equal("EXAMPLE\\mover", form.lbMtEUsername.Text);
             }
         }
