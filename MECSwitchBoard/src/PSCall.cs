@@ -56,17 +56,17 @@ namespace MECSwitchBoard
                         PSPropertyInfo enabled = psObject.Properties["Enabled"];
                         PSPropertyInfo identity = psObject.Properties["Identity"];
 
-                        bool e = (bool)enabled.Value;
-                        string i = identity.Value.ToString();
+                        bool agentEnabled = (bool)enabled.Value;
+                        string agentIdentity = identity.Value.ToString();
 
                         if (allEnabled)
                         {
                             for (int j = 0; j < mecAgents.Length; j++)
                             {
-                                if (mecAgents[j].Equals(i, StringComparison.InvariantCultureIgnoreCase))
+                                if (mecAgents[j].Equals(agentIdentity, StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    Diag.Trace.WriteLine(string.Format("Check Agents: {0} {1}", mecAgents[j], e), CATEGORY);
-                                    if (e == false)
+                                    Diag.Trace.WriteLine(string.Format("Check Agents: {0} {1}", mecAgents[j], agentEnabled), CATEGORY);
+                                    if (agentEnabled == false)
                                     {
                                         allEnabled = false;
                                         break;
