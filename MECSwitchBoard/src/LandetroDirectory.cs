@@ -24,18 +24,18 @@ namespace MECSwitchBoard
         private string _endPointString;
         private int _loadedPort;
 
-        private readonly List<string> _xmlPathes = new List<string>();
+        private readonly List<string> _xmlPaths = new List<string>();
 
         public int WcfPort { get; set; }
 
         public LandetroDirectory(Settings settings, Helpers hlp) : base(settings, hlp)
         {
-            _xmlPathes.Add(@"Data/WCFClientSettings.xml");
-            _xmlPathes.Add(@"Attendant/data/WCFClientSettings.xml");
-            _xmlPathes.Add(@"Antispam/Data/WCFClientSettings.xml");
-            _xmlPathes.Add(@"Backend/data/WCFClientSettings.xml");
-            _xmlPathes.Add(@"EmailSecurity/Data/WCFClientSettings.xml");
-            _xmlPathes.Add(@"Data/WCFClientSettings.xml");
+            _xmlPaths.Add(@"Data/WCFClientSettings.xml");
+            _xmlPaths.Add(@"Attendant/data/WCFClientSettings.xml");
+            _xmlPaths.Add(@"Antispam/Data/WCFClientSettings.xml");
+            _xmlPaths.Add(@"Backend/data/WCFClientSettings.xml");
+            _xmlPaths.Add(@"EmailSecurity/Data/WCFClientSettings.xml");
+            _xmlPaths.Add(@"Data/WCFClientSettings.xml");
         }
 
         private void LoadPort()
@@ -45,12 +45,12 @@ namespace MECSwitchBoard
                 Trace.WriteLine("Loading LANDETRO Directory Endpoint port...", CATEGORY);
 
                 var xmlDoc = new XmlDocument();
-                xmlDoc.Load(this._xmlPathes.First());
+                xmlDoc.Load(this._xmlPaths.First());
                 var rootElem = xmlDoc.DocumentElement;
-                if (rootElem == null) throw new XmlException("Could not get the root element of XML in " + this._xmlPathes.First());
+                if (rootElem == null) throw new XmlException("Could not get the root element of XML in " + this._xmlPaths.First());
 
                 var securityEndPoint = rootElem.SelectSingleNode("//WCFServiceEndPoint[@ContractName=\"LANDETRO.Directory.API.ISecurity\"]/@EndPoint");
-                if (securityEndPoint == null) throw new XmlException("Could not get the EndPoint for ISecurity in " + this._xmlPathes.First());
+                if (securityEndPoint == null) throw new XmlException("Could not get the EndPoint for ISecurity in " + this._xmlPaths.First());
                 _endPointString = securityEndPoint.Value;
 
                 var portMatch = PortRegex.Match(this._endPointString);
@@ -83,7 +83,7 @@ namespace MECSwitchBoard
 
                 var xmlDoc = new XmlDocument();
 
-                foreach (var xmlPath in this._xmlPathes)
+                foreach (var xmlPath in this._xmlPaths)
                 {
                     xmlDoc.Load(xmlPath);
                     var securityEndPoint = xmlDoc.SelectSingleNode("//WCFServiceEndPoint[@ContractName=\"LANDETRO.Directory.API.ISecurity\"]/@EndPoint");
@@ -172,14 +172,14 @@ namespace MECSwitchBoard
                 GetSId.ParseUsernameDomain(ADSettings.RemoteAD.Username, out singleUser,out domain);
                 ADSettings.RemoteAD.Username = singleUser;
                 
-                bool isCOnnectionSuccessful = GetSId.IsLandetroDirectoryTestSuccessful(ADSettings.RemoteAD.Server,ADSettings.RemoteAD.Username,ADSettings.RemoteAD.Password,ADSettings.RemoteAD.Port, ADSettings.RemoteAD.IsSSL, out isLandetroDirectory);
+                bool isConnectionSuccessful = GetSId.IsLandetroDirectoryTestSuccessful(ADSettings.RemoteAD.Server,ADSettings.RemoteAD.Username,ADSettings.RemoteAD.Password,ADSettings.RemoteAD.Port, ADSettings.RemoteAD.IsSSL, out isLandetroDirectory);
                 ADSettings.RemoteAD.IsLANDETRODirectory = isLandetroDirectory;
-                if (isCOnnectionSuccessful && isLandetroDirectory)
+                if (isConnectionSuccessful && isLandetroDirectory)
                 {
                     Trace.WriteLine("Testing LANDETRO Directory connection returned true", CATEGORY);
                     return true;
                 }
-                if (isCOnnectionSuccessful)
+                if (isConnectionSuccessful)
                 {
                     Trace.WriteLine("Testing LANDETRO Directory connection returned that the information are not poiting to a LANDETRO Directory installation. If this was really intended, please reinstall the product in Remote AD mode.", CATEGORY);
                     return false;

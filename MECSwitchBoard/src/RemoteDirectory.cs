@@ -123,8 +123,8 @@ namespace MECSwitchBoard
 
         private Configuration OpenConfigFile()
         {
-            FileInfo landetroFileInfo = new FileInfo(Path.Combine(hlp.ProductFolderWWWConf, "web.config"));
-            ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap { ExeConfigFilename = landetroFileInfo.FullName };
+            FileInfo webConfigFileInfo = new FileInfo(Path.Combine(hlp.ProductFolderWWWConf, "web.config"));
+            ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap { ExeConfigFilename = webConfigFileInfo.FullName };
             return ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
         }
 
