@@ -67,10 +67,8 @@ namespace MECSwitchBoard
         {
             try
             {
-                System.IO.StreamWriter writer = null;
-
                 XmlSerializer s = new XmlSerializer(typeof(RemotingPorts));
-                using (writer = new System.IO.StreamWriter("RemotingPorts.xml"))
+                using (System.IO.StreamWriter writer = new System.IO.StreamWriter("RemotingPorts.xml"))
                 {
                     s.Serialize(writer, obj);
                 }

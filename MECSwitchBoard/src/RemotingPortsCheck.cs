@@ -30,7 +30,7 @@ namespace MECSwitchBoard
                 // Load port mapping
                 mecRemotingPorts = mecRemotingPorts.Load();
 
-                ServicesHelper Svc = new ServicesHelper(false);
+                ServicesHelper svc = new ServicesHelper(false);
 
                 for (Int32 i = 0; i < mecRemotingPorts.PortList.Count; i++)
                 {
@@ -42,7 +42,7 @@ namespace MECSwitchBoard
                         // Service(s) not running, start service so we can check port usage
                         if (sc.Status != ServiceControllerStatus.Running)
                         {
-                            if (!Svc.StartService(sc.ServiceName))
+                            if (!svc.StartService(sc.ServiceName))
                             {
                                 // Fail, unable to start service
                                 mecRemotingPorts.PortList[i].PortState = RemotingPortState.ServiceFail;
@@ -55,7 +55,7 @@ namespace MECSwitchBoard
                             }
                         }
 
-                        Int32 iProcessId = Svc.GetServiceProcessID(mecRemotingPorts.PortList[i].Process);
+                        Int32 iProcessId = svc.GetServiceProcessID(mecRemotingPorts.PortList[i].Process);
                         mecRemotingPorts.PortList[i].PortState = CheckPortFromTcpTable(iPort, iProcessId);
                     }
                 }

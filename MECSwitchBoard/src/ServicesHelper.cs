@@ -23,16 +23,16 @@ namespace MECSwitchBoard
         /// </summary>
         public ServicesHelper(Boolean load)
         {
-            Services Svc = new Services();
+            Services services = new Services();
             if (load)
             {
                 XmlSerializer s = new XmlSerializer(typeof(Services));
                 using (System.IO.FileStream fs = new System.IO.FileStream("Services.xml", System.IO.FileMode.Open))
                 {
-                    Svc = (Services)s.Deserialize(fs);
-                    m_saMECServices = Svc.MECServices;
-                    m_saMECManagedServices = Svc.MECManagedServices;
-                    m_saExchServices = Svc.ExchServices;
+                    services = (Services)s.Deserialize(fs);
+                    m_saMECServices = services.MECServices;
+                    m_saMECManagedServices = services.MECManagedServices;
+                    m_saExchServices = services.ExchServices;
                 }
 
                 TotalMECServices = m_saMECServices.Length;
@@ -137,10 +137,10 @@ namespace MECSwitchBoard
                 // Get all instances of the named process running on the local computer.
                 // This will return an array of Process's - an array is returned, because
                 // you can have multiple instances of a program running
-                Process[] p = Process.GetProcessesByName(processName);
-                if (p.Length > 0)
+                Process[] processes = Process.GetProcessesByName(processName);
+                if (processes.Length > 0)
                 {
-                    processId = p[0].Id;
+                    processId = processes[0].Id;
                 }
 
                 return processId;
