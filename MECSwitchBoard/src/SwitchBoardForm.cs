@@ -440,11 +440,11 @@ namespace MECSwitchBoard
 
                 // Need to distinguish between Apply and OK buttons. 
                 // If OK btn then close form and exit after service start work.
-                Button me = (Button)sender;
+                Button button = (Button)sender;
                 // The button name decides OK versus Apply, so renaming btnOK in the designer would
                 // make OK behave like Apply. A sender that is not a Button throws, and the catch
                 // below only traces it.
-                if (me.Name.CompareTo("btnOK") == 0)
+                if (button.Name.CompareTo("btnOK") == 0)
                 {
                     okBtnFormClose = true;
                 }
@@ -518,10 +518,10 @@ namespace MECSwitchBoard
             // Operation is mutually exclusive to other options so reset.
             opt.ResetProcessingValues();
 
-            Button me = (Button)sender;
+            Button button = (Button)sender;
             if (ShowRestartServicesWarning(true, false, false))
             {
-                if (me.Name.CompareTo("btnEnableProductProc") == 0)
+                if (button.Name.CompareTo("btnEnableProductProc") == 0)
                 {
                     opt.EnableMEProcessing = true;
                     opt.EnableMSECProcessing = true;
@@ -623,32 +623,32 @@ namespace MECSwitchBoard
 
             if (bServerServices)
             {
-                string tempSvc = string.Empty;
+                string serviceName = string.Empty;
 
                 // In switch mode both ExchServices entries are listed, each only when it has a
                 // non-blank display name, so a service absent on this machine is skipped.
                 if (RemotingPortSwitchMode)
                 {
                     // Backend
-                    tempSvc = sh.ExchServices[0];
-                    string serviceDispName = sh.GetServiceDisplayName(tempSvc);
+                    serviceName = sh.ExchServices[0];
+                    string serviceDispName = sh.GetServiceDisplayName(serviceName);
                     if (!string.IsNullOrWhiteSpace(serviceDispName))
                     {
                         warnMessage.Append(serviceDispName);
-                        controlServices.Add(tempSvc);
-                        AddDependentServices(tempSvc);
+                        controlServices.Add(serviceName);
+                        AddDependentServices(serviceName);
                         warnMessage.Append("\r\n");
                     }
 
                     // Attendant
-                    tempSvc = sh.ExchServices[1];
-                    serviceDispName = sh.GetServiceDisplayName(tempSvc);
+                    serviceName = sh.ExchServices[1];
+                    serviceDispName = sh.GetServiceDisplayName(serviceName);
                     if (!string.IsNullOrWhiteSpace(serviceDispName))
                     {
-                        warnMessage.Append(sh.GetServiceDisplayName(tempSvc));
-                        controlServices.Add(tempSvc);
+                        warnMessage.Append(sh.GetServiceDisplayName(serviceName));
+                        controlServices.Add(serviceName);
                         
-                        AddDependentServices(tempSvc);
+                        AddDependentServices(serviceName);
                         warnMessage.Append("\r\n");
                     }
                 }
@@ -658,26 +658,26 @@ namespace MECSwitchBoard
                     if (hlp.ExchangeInstalled < ExchangeInstallType.InstalledOnlyE2K3)
                     {
                         // Example: an install type below InstalledOnlyE2K3 with the hlp SMTP
-                        // server flag true leaves tempSvc empty, and no server service is added.
+                        // server flag true leaves serviceName empty, and no server service is added.
                         // Without that flag it is ExchServices[0]; InstalledOnlyE2K3 or above
                         // selects ExchServices[1].
                         if (!hlp.IsUsingGFIMESMTPServer)
                         {
-                            tempSvc = sh.ExchServices[0];
+                            serviceName = sh.ExchServices[0];
                         }
                     }
                     else
                     {
-                        tempSvc = sh.ExchServices[1];
+                        serviceName = sh.ExchServices[1];
                     }
                     // Exchange Services are Not be required to be restarted in all circumstances, like when just updating
                     // LANDETRO Directory settings.
 
-                    if (!string.IsNullOrWhiteSpace(tempSvc))
+                    if (!string.IsNullOrWhiteSpace(serviceName))
                     {
-                        warnMessage.Append(sh.GetServiceDisplayName(tempSvc));
-                        controlServices.Add(tempSvc);
-                        AddDependentServices(tempSvc);
+                        warnMessage.Append(sh.GetServiceDisplayName(serviceName));
+                        controlServices.Add(serviceName);
+                        AddDependentServices(serviceName);
                         warnMessage.Append("\r\n");
                     }
                 }
