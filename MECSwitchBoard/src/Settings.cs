@@ -467,9 +467,9 @@ namespace MECSwitchBoard
                 if (hlp.IsActiveDirectoryAvailable)
                 {
                     string username, password;
-                    SelraNix.ML.MECS.IConfiguration config_Srv = hlp.GetAntiSpamConfigSrv();
-                    config_Srv.GetMoveToExchangeUsernamePassword(out username, out password);
-                    config_Srv = null;
+                    SelraNix.ML.MECS.IConfiguration configSrv = hlp.GetAntiSpamConfigSrv();
+                    configSrv.GetMoveToExchangeUsernamePassword(out username, out password);
+                    configSrv = null;
                     if (!string.IsNullOrEmpty(username))
                     {
                         InvokeForUI(uiDelegateLabel, caller.lbMtEUsername, username);
