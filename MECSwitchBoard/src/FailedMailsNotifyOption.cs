@@ -15,16 +15,16 @@ namespace MECSwitchBoard
             var xdoc = new XmlDocument();
             xdoc.Load(this.ASettingsFilePath);
 
-            foreach (XmlNode as2Node in xdoc.ChildNodes[1])
+            foreach (XmlNode pluginNode in xdoc.ChildNodes[1])
             {
                 XmlNode node = null;
-                if (as2Node.NodeType == XmlNodeType.Element && as2Node.ChildNodes[0].Name == "Path")
-                    node = as2Node.ChildNodes[0];
-                else if (as2Node.NodeType == XmlNodeType.Element && as2Node.ChildNodes[1].Name == "Path")
-                    node = as2Node.ChildNodes[1];
+                if (pluginNode.NodeType == XmlNodeType.Element && pluginNode.ChildNodes[0].Name == "Path")
+                    node = pluginNode.ChildNodes[0];
+                else if (pluginNode.NodeType == XmlNodeType.Element && pluginNode.ChildNodes[1].Name == "Path")
+                    node = pluginNode.ChildNodes[1];
                 if (node != null && String.Compare(node.InnerText, pluginName, true) == 0)
                 {
-                    as2Node.Attributes["Enabled"].InnerText = isFailedMailNotifierEnabled.ToString().ToLower();
+                    pluginNode.Attributes["Enabled"].InnerText = isFailedMailNotifierEnabled.ToString().ToLower();
                     xdoc.Save(this.ASettingsFilePath);
                     return true;
                 }
@@ -38,16 +38,16 @@ namespace MECSwitchBoard
             var xdoc = new XmlDocument();
             xdoc.Load(this.ASettingsFilePath);
 
-            foreach (XmlNode as2Node in xdoc.ChildNodes[1])
+            foreach (XmlNode pluginNode in xdoc.ChildNodes[1])
             {
                 XmlNode node = null;
-                if (as2Node.NodeType == XmlNodeType.Element && as2Node.ChildNodes[0].Name == "Path")
-                    node = as2Node.ChildNodes[0];
-                else if (as2Node.NodeType == XmlNodeType.Element && as2Node.ChildNodes[1].Name == "Path")
-                    node = as2Node.ChildNodes[1];
+                if (pluginNode.NodeType == XmlNodeType.Element && pluginNode.ChildNodes[0].Name == "Path")
+                    node = pluginNode.ChildNodes[0];
+                else if (pluginNode.NodeType == XmlNodeType.Element && pluginNode.ChildNodes[1].Name == "Path")
+                    node = pluginNode.ChildNodes[1];
                 if (node != null && String.Compare(node.InnerText, pluginName, true) == 0)
                 {
-                    return Convert.ToBoolean(as2Node.Attributes["Enabled"].InnerText);
+                    return Convert.ToBoolean(pluginNode.Attributes["Enabled"].InnerText);
                 }
 
             }
