@@ -1810,8 +1810,8 @@ namespace MECSwitchBoard
                 r.XmlResolver = null;
                 ourXmlDocument.Load(r);
 
-                XmlNodeList pluginsListTemp = ourXmlDocument.SelectNodes(@"//PlugIn");
-                foreach (XmlElement plugin in pluginsListTemp)
+                XmlNodeList plugins = ourXmlDocument.SelectNodes(@"//PlugIn");
+                foreach (XmlElement plugin in plugins)
                 {
                     if (plugin.HasChildNodes)
                     {

@@ -225,18 +225,18 @@ namespace MECSwitchBoard
 
         public bool QuarStorePathLoadChanged()
         {
-            string valueOne = string.Empty;
-            string valueTwo = string.Empty;
+            string currentPath = string.Empty;
+            string loadedPath = string.Empty;
             try
             {
-                valueOne = System.IO.Path.GetFullPath(quarStoreRootPath).TrimEnd(System.IO.Path.DirectorySeparatorChar);
-                valueTwo = System.IO.Path.GetFullPath(quarStorePathLoad).TrimEnd(System.IO.Path.DirectorySeparatorChar);
+                currentPath = System.IO.Path.GetFullPath(quarStoreRootPath).TrimEnd(System.IO.Path.DirectorySeparatorChar);
+                loadedPath = System.IO.Path.GetFullPath(quarStorePathLoad).TrimEnd(System.IO.Path.DirectorySeparatorChar);
             }
             catch
             {
                 return true;
             }
-            if (valueOne.Equals(valueTwo))
+            if (currentPath.Equals(loadedPath))
                 return false;
 
             return true;
