@@ -153,11 +153,11 @@ namespace MECSwitchBoard
             settings.ToggleFunctionsForRemoting(false);
             // A true return is the success path, which takes the else branch below;
             // Worker_RunWorkerCompleted reads the same method the same way.
-            bool hostClassDeserFail = settings.Load();
+            bool settingsLoaded = settings.Load();
             settings.RegisterEvents();
 
             // The host service can be offline.
-            if (!hostClassDeserFail)
+            if (!settingsLoaded)
             {
                 // Hmm. Something wrong during the service channel open.
                 settings.LoadRemotingPorts();
@@ -415,7 +415,7 @@ namespace MECSwitchBoard
                 bool remotingPortsChanged = false;
                 bool upgradeFromMsecOrMe = false;
                 bool quarantineStoreLocation = false;
-                bool remoteDirSettingsChanEd = false;
+                bool remoteDirSettingsChanged = false;
 
                 // Port changes are checked in every mode. In switch mode all other flags stay
                 // false, so only a port change can lead to a restart.
@@ -428,7 +428,7 @@ namespace MECSwitchBoard
                     settingsChanged = uiSettings.SettingsChanged();
                     upgradeFromMsecOrMe = opt.IsUpgradeFromMSEC_ME;
                     quarantineStoreLocation = opt.QuarStorePathLoadChanged();
-                    remoteDirSettingsChanEd = remoteDir.SettingsChanged();
+                    remoteDirSettingsChanged = remoteDir.SettingsChanged();
 
                     // Any other setting changed?
                     if (opt.EnableDebugLogging != opt.EnableDebugLoggingLoad) { debugLogging = true; }
@@ -440,11 +440,11 @@ namespace MECSwitchBoard
 
                 // Need to distinguish between Apply and OK buttons. 
                 // If OK btn then close form and exit after service start work.
-                Button me = (Button)sender;
+                Button button = (Button)sender;
                 // The button name decides OK versus Apply, so renaming btnOK in the designer would
                 // make OK behave like Apply. A sender that is not a Button throws, and the catch
                 // below only traces it.
-                if (me.Name.CompareTo("btnOK") == 0)
+                if (button.Name.CompareTo("btnOK") == 0)
                 {
                     okBtnFormClose = true;
                 }
@@ -471,7 +471,7 @@ namespace MECSwitchBoard
                         continueStartWork = true;
                     }
                 }
-                else if (remoteDirSettingsChanEd)
+                else if (remoteDirSettingsChanged)
                 {
                     // Remote directory changes alone restart the server and MEC groups without
                     // waiting for port release.
@@ -518,10 +518,10 @@ namespace MECSwitchBoard
             // Operation is mutually exclusive to other options so reset.
             opt.ResetProcessingValues();
 
-            Button me = (Button)sender;
+            Button button = (Button)sender;
             if (ShowRestartServicesWarning(true, false, false))
             {
-                if (me.Name.CompareTo("btnEnableProductProc") == 0)
+                if (button.Name.CompareTo("btnEnableProductProc") == 0)
                 {
                     opt.EnableMEProcessing = true;
                     opt.EnableMSECProcessing = true;
@@ -549,24 +549,24 @@ namespace MECSwitchBoard
 
         private void BtnMteSpecifyUserAccount_Click(object sender, EventArgs e)
         {
-            Process msmpProcess = null;
+            Process wizardProcess = null;
             try
             {
-                ProcessStartInfo errorStartingInfo = new ProcessStartInfo();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
                 // The executable is named without a folder, so the system resolves its location
                 // when the process starts.
-                errorStartingInfo.FileName = "e2k7wiz.exe";
-                errorStartingInfo.Arguments = "movetoexch";
+                startInfo.FileName = "e2k7wiz.exe";
+                startInfo.Arguments = "movetoexch";
 
-                msmpProcess = new Process();
+                wizardProcess = new Process();
                 // EnableRaisingEvents must be true for Exited to fire. With no SynchronizingObject
-                // set, MteExisting runs on a thread-pool thread, not the UI thread.
-                msmpProcess.EnableRaisingEvents = true;
-                msmpProcess.Exited += new EventHandler(MteExisting);
-                msmpProcess.StartInfo = errorStartingInfo;
+                // set, MteExited runs on a thread-pool thread, not the UI thread.
+                wizardProcess.EnableRaisingEvents = true;
+                wizardProcess.Exited += new EventHandler(MteExited);
+                wizardProcess.StartInfo = startInfo;
                 // Start does not wait, so this handler returns while the wizard runs; a failure to
                 // start is only traced.
-                msmpProcess.Start();
+                wizardProcess.Start();
             }
             catch (Exception ex)
             {
@@ -579,7 +579,7 @@ namespace MECSwitchBoard
         /// service. The password output is discarded, and only a non-empty username updates the
         /// display through settings.UpdateMTEF.
         /// </summary>
-        private void MteExisting(object sender, EventArgs e)
+        private void MteExited(object sender, EventArgs e)
         {
             try
             {
@@ -623,32 +623,32 @@ namespace MECSwitchBoard
 
             if (bServerServices)
             {
-                string tempSvc = string.Empty;
+                string serviceName = string.Empty;
 
                 // In switch mode both ExchServices entries are listed, each only when it has a
                 // non-blank display name, so a service absent on this machine is skipped.
                 if (RemotingPortSwitchMode)
                 {
                     // Backend
-                    tempSvc = sh.ExchServices[0];
-                    string serviceDispName = sh.GetServiceDisplayName(tempSvc);
+                    serviceName = sh.ExchServices[0];
+                    string serviceDispName = sh.GetServiceDisplayName(serviceName);
                     if (!string.IsNullOrWhiteSpace(serviceDispName))
                     {
                         warnMessage.Append(serviceDispName);
-                        controlServices.Add(tempSvc);
-                        AddDependentServices(tempSvc);
+                        controlServices.Add(serviceName);
+                        AddDependentServices(serviceName);
                         warnMessage.Append("\r\n");
                     }
 
                     // Attendant
-                    tempSvc = sh.ExchServices[1];
-                    serviceDispName = sh.GetServiceDisplayName(tempSvc);
+                    serviceName = sh.ExchServices[1];
+                    serviceDispName = sh.GetServiceDisplayName(serviceName);
                     if (!string.IsNullOrWhiteSpace(serviceDispName))
                     {
-                        warnMessage.Append(sh.GetServiceDisplayName(tempSvc));
-                        controlServices.Add(tempSvc);
+                        warnMessage.Append(sh.GetServiceDisplayName(serviceName));
+                        controlServices.Add(serviceName);
                         
-                        AddDependentServices(tempSvc);
+                        AddDependentServices(serviceName);
                         warnMessage.Append("\r\n");
                     }
                 }
@@ -658,26 +658,26 @@ namespace MECSwitchBoard
                     if (hlp.ExchangeInstalled < ExchangeInstallType.InstalledOnlyE2K3)
                     {
                         // Example: an install type below InstalledOnlyE2K3 with the hlp SMTP
-                        // server flag true leaves tempSvc empty, and no server service is added.
+                        // server flag true leaves serviceName empty, and no server service is added.
                         // Without that flag it is ExchServices[0]; InstalledOnlyE2K3 or above
                         // selects ExchServices[1].
                         if (!hlp.IsUsingGFIMESMTPServer)
                         {
-                            tempSvc = sh.ExchServices[0];
+                            serviceName = sh.ExchServices[0];
                         }
                     }
                     else
                     {
-                        tempSvc = sh.ExchServices[1];
+                        serviceName = sh.ExchServices[1];
                     }
                     // Exchange Services are Not be required to be restarted in all circumstances, like when just updating
                     // LANDETRO Directory settings.
 
-                    if (!string.IsNullOrWhiteSpace(tempSvc))
+                    if (!string.IsNullOrWhiteSpace(serviceName))
                     {
-                        warnMessage.Append(sh.GetServiceDisplayName(tempSvc));
-                        controlServices.Add(tempSvc);
-                        AddDependentServices(tempSvc);
+                        warnMessage.Append(sh.GetServiceDisplayName(serviceName));
+                        controlServices.Add(serviceName);
+                        AddDependentServices(serviceName);
                         warnMessage.Append("\r\n");
                     }
                 }
@@ -748,9 +748,9 @@ namespace MECSwitchBoard
                     // Check if the services have dependents
                     if (sc.DependentServices.Length != 0)
                     {
-                        for (int service = 0; service < sc.DependentServices.Length; service++)
+                        for (int i = 0; i < sc.DependentServices.Length; i++)
                         {
-                            controlServices.Add(sc.DependentServices[service].ServiceName);
+                            controlServices.Add(sc.DependentServices[i].ServiceName);
                         }
                     }
                 }
